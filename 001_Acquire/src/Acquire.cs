@@ -71,12 +71,12 @@ namespace Acquire
 				// include the application parameters in the configuration load
 				// if the confiuration file is not found - CS_FILE_NOT_FOUND is returned and the application data is not changed
 				// a CS_NO_ENTRY or CS_NO_VALID_ENTRY is returned in the dwError flags for the entry in error.
-				i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int)(ArbFlags.LOADAPP), ref ApplicationData);
+				i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int)(IniData.Application), ref ApplicationData);
 				if (i32Result < 0)
 				{
 					// A missing settings file is not fatal; the tool carries on with default
 					// parameters.
-					if (i32Result == (int)SystemError.CS_FILE_NOT_FOUND)	// unable to find file, problems even with defaults
+					if (i32Result == (int)NorrevelMisc.CsInvalidFilename)	// unable to find file, problems even with defaults
 					{
 						System.Console.Write("\nCannot find " + szIniFile + " - using default application parameters");
 					}
@@ -90,7 +90,7 @@ namespace Acquire
 				else			// valid return code
 				{
 				//	It is possible that the file exists - but there is no data in it to be read.	
-					if (i32Result == (int)SystemError.CS_NO_ENTRY)
+					if (i32Result == (int)NorrevelMisc.CsUsingDefaultAppData)
 					{
 						System.Console.Write("\nNo ini entry for application data. Using defaults");
 						//      Note that this is not an error - the application will still work.
@@ -99,10 +99,10 @@ namespace Acquire
 
                 //Setup the acquisition based upon the definition from the INI file
 	            int Mask = 0;
-				i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, (int)ArbFlags.LOADALL, szIniFile, ref Mask);
+				i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, (int)SystemInfo.TriggerMachineCount, szIniFile, ref Mask);
 				if (i32Result < 0)
 				{
-					if (i32Result == (int)SystemError.CS_FILE_NOT_FOUND)	// unable to find file, problems even with defaults
+					if (i32Result == (int)NorrevelMisc.CsInvalidFilename)	// unable to find file, problems even with defaults
 					{
 						System.Console.Write("\nCannot find " + szIniFile + " - using default parameters.\n");
 					}
@@ -117,24 +117,24 @@ namespace Acquire
 				{
 				//	It is possible that the file exists - but there is no data in it to be read.	
 				//	Trigger, Acquisition or Channel sections can be missing or have missing items.	
-					if ((i32Result & (int)SystemError.CS_ACQ_CONFIG_MISSING) == (int)SystemError.CS_ACQ_CONFIG_MISSING)
+					if ((i32Result & (int)NorrevelMisc.CsUsingDefaultAcqData) == (int)NorrevelMisc.CsUsingDefaultAcqData)
 					{
 						System.Console.Write("\nNo ini entry for acquisition. Using defaults.");
 					}
 
-					if ((i32Result & (int)SystemError.CS_CHAN_CONFIG_MISSING) == (int)SystemError.CS_CHAN_CONFIG_MISSING)
+					if ((i32Result & (int)NorrevelMisc.CsUsingDefaultChannelData) == (int)NorrevelMisc.CsUsingDefaultChannelData)
 					{
 						System.Console.Write("\nNo ini entry for one or more channels. Using defaults for missing items.");
 					}
 
-					if ((i32Result & (int)SystemError.CS_TRIG_CONFIG_MISSING) == (int)SystemError.CS_TRIG_CONFIG_MISSING)
+					if ((i32Result & (int)NorrevelMisc.CsUsingDefaultTriggerData) == (int)NorrevelMisc.CsUsingDefaultTriggerData)
 					{
 						System.Console.Write("\nNo ini entry for one or more triggers. Using defaults for missing items.");
 					}
 				}
 				
 				// now commit the the configuration to the compuscope system
-				i32Result = NorrevelApi.CSDo(hSystem, (short)ActionId.COMMIT);
+				i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Commit);
 				if (i32Result < 0)
 				{
 					System.Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
@@ -148,11 +148,11 @@ namespace Acquire
 				AcquisitionConfig.Size = System.Runtime.InteropServices.Marshal.SizeOf(AcquisitionConfig);
 				// The committed acquisition settings give the sample size, depth and trigger delay
 				// that TransferData uses for bounds and buffer size.
-				NorrevelApi.CSGet(hSystem, (int)ConfigObject.ACQUISITION, (int)ConfigIndex.DEFAULT, ref AcquisitionConfig);
+				NorrevelApi.CSGet(hSystem, (int)GetSet.Acquisition, (int)GetSetConf.AcquisitionConfiguration, ref AcquisitionConfig);
 				
 				// Start the acquisition
 				// ----------------------------------------------------------------------------------------------
-				i32Result = NorrevelApi.CSDo(hSystem, (short)ActionId.START);
+				i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Start);
 				if (i32Result < 0)
 				{
 					System.Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
@@ -176,7 +176,7 @@ namespace Acquire
 				// console application should print this only after acquisition was completed without error.
 				if (0 < i32Result)		
 				{
-					if (ApplicationData.SaveFormat == (int)FileType.SIG)
+					if (ApplicationData.SaveFormat == (int)SaveType.Sig)
 					{
 						System.Console.Write("\n\nAcquisition completed.\nAll channels are saved as NorrevelScope SIG files in the current working directory.");
 					}
@@ -247,7 +247,7 @@ namespace Acquire
 			OutParamsTransferData OutParams = new OutParamsTransferData();
 			
 			// set up input parameters for transfer data
-			InParams.Mode = Convert.ToInt32(Txfer.ADC); // data mode is ADC
+			InParams.Mode = Convert.ToInt32(Txfer.DataAnalogOnly); // data mode is ADC
 			InParams.Segment = 1;					    // segment number fixed to 1
 			InParams.StartAddress = ApplicationData.TransferStartPosition;
 			InParams.Length = transferLength;	  
@@ -310,7 +310,7 @@ namespace Acquire
 				// get channel information
 				ChannelConfig.Size = System.Runtime.InteropServices.Marshal.SizeOf(ChannelConfig);
 				ChannelConfig.ChannelIndex = channelIndex;
-				i32Result = NorrevelApi.CSGet(hSystem, (int)ConfigObject.CHANNEL, (int)ConfigIndex.DEFAULT, ref ChannelConfig); 
+				i32Result = NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, (int)GetSetConf.AcquisitionConfiguration, ref ChannelConfig); 
 
 				// By setting the mode to ADC_DATA in the transfer structure, all data returned
 				// from the call to CsDo() is of adc data type. Adc data is 1-byte, 2-bytes or
@@ -364,8 +364,8 @@ namespace Acquire
 				FileHeader.InputRange = ChannelConfig.InputRange;		        // in 1/1000th of a volt 
 				FileHeader.DCOffset = ChannelConfig.DCOffset;			        // in 1/1000ths of input range
 				// A SIG file holds one segment, so both its count and number are forced to 1.
-				FileHeader.SegmentCount = (ApplicationData.SaveFormat == (int)FileType.SIG)? 1 : ApplicationData.TransferSegmentCount;		// one segment in SIG file
-				FileHeader.SegmentNumber = (ApplicationData.SaveFormat == (int)FileType.SIG)? 1 : InParams.Segment;                         // one segment in SIG file
+				FileHeader.SegmentCount = (ApplicationData.SaveFormat == (int)SaveType.Sig)? 1 : ApplicationData.TransferSegmentCount;		// one segment in SIG file
+				FileHeader.SegmentNumber = (ApplicationData.SaveFormat == (int)SaveType.Sig)? 1 : InParams.Segment;                         // one segment in SIG file
 				FileHeader.AverageCount = 0;			// no average = 0
 
 				switch (AcquisitionConfig.SampleSize)
@@ -433,7 +433,7 @@ namespace Acquire
 					representNoError = 0;
 					// This code means a file-level failure, whose text comes from the last file
 					// error rather than the generic error message.
-					if (i32Result == (int)ErrorCodeRange.CS_COMPUSCOPE_BASE_ERROR)
+					if (i32Result == (int)NorrevelMisc.CsMiscError)
 					{
 						System.Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
 					}

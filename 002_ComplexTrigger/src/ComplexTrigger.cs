@@ -67,7 +67,7 @@ namespace ComplexTrigger
                 if (i32Result < 0)
                 {
                     // Entry does not exist in INI, so use defaults for application parameters
-                    if (i32Result == (int)TransferApplicationReturnCodes.CS_MISC_INI_ERROR_FILE_NOT_FOUND)                        
+                    if (i32Result == (int)NorrevelMisc.CsInvalidFilename)                        
                     {
                         System.Console.Write("\nCannot find " + szIniFile + " - using default application parameters");
                     }
@@ -79,7 +79,7 @@ namespace ComplexTrigger
                         return;
                     }
                 }                                                                    
-                else if (i32Result == (int)TransferApplicationReturnCodes.CS_MISC_INI_ERROR_ENTRY_NOT_FOUND)                 
+                else if (i32Result == (int)NorrevelMisc.CsUsingDefaultAppData)                 
                 {
                     // There is no application data in the INI file, so default values are used for application parameters
                     System.Console.Write("\nNo ini entry for application data. Using defaults");
@@ -94,7 +94,7 @@ namespace ComplexTrigger
                 if (i32Result < 0)
                 {
                     // Configuration file was not found
-                    if (i32Result == (int)DemoInitializationAppReturnCodes.CS_MISC_INI_ERROR_FILE_NOT_FOUND)                      
+                    if (i32Result == (int)NorrevelMisc.CsInvalidFilename)                      
                     {
                         System.Console.Write("\nCannot find " + szIniFile + " - using default parameters.\n");
                     }
@@ -109,19 +109,19 @@ namespace ComplexTrigger
 
                 // The configure result is a bit mask, so several missing entries can be reported
                 // together and each flag is tested on its own.
-                if (((int)DemoInitializationAppReturnCodes.CS_MISC_INI_NO_ENTRY_ACQUISITION & i32Result) == (int)DemoInitializationAppReturnCodes.CS_MISC_INI_NO_ENTRY_ACQUISITION)                
+                if (((int)NorrevelMisc.CsUsingDefaultAcqData & i32Result) == (int)NorrevelMisc.CsUsingDefaultAcqData)                
                 {
                     // Entry does not exist in INI, so use default acquisition parameters
                     System.Console.Write("\nNo ini entry for acquisition. Using defaults.");
                 }
 
-                if (((int)DemoInitializationAppReturnCodes.CS_MISC_INI_NO_ENTRY_CHANNEL & i32Result) == (int)DemoInitializationAppReturnCodes.CS_MISC_INI_NO_ENTRY_CHANNEL)                              
+                if (((int)NorrevelMisc.CsUsingDefaultChannelData & i32Result) == (int)NorrevelMisc.CsUsingDefaultChannelData)                              
                 {   
                     // Entry does not exist in INI, so use default
                     System.Console.Write("\nNo ini entry for one or more channels. Using defaults for missing items.");
                 }
 
-                if (((int)DemoInitializationAppReturnCodes.CS_MISC_INI_NO_ENTRY_TRIGGER & i32Result) == (int)DemoInitializationAppReturnCodes.CS_MISC_INI_NO_ENTRY_TRIGGER)                                            
+                if (((int)NorrevelMisc.CsUsingDefaultTriggerData & i32Result) == (int)NorrevelMisc.CsUsingDefaultTriggerData)                                            
                 {
                     // Entry does not exist in INI, so use default
                     System.Console.Write("\nNo ini entry for one or more triggers. Using defaults for missing items.");
@@ -172,7 +172,7 @@ namespace ComplexTrigger
                 if (i32Result > 0)
                 {
                     // Acquisition has completed
-                    if ((int)SaveFormat.CS_BINARY == ApplicationData.SaveFormat)
+                    if ((int)SaveType.Sig == ApplicationData.SaveFormat)
                     {
                         System.Console.Write("\n\nAcquisition completed.\nAll channels are saved as NorrevelScope SIG files in the current working directory.");
                     }
@@ -256,7 +256,7 @@ namespace ComplexTrigger
             InParamsTransfer = new InParamsTransferData();
             OutParamsTransfer = new OutParamsTransferData();
 
-            InParamsTransfer.Mode = Convert.ToInt32(Txfer.Normal);      
+            InParamsTransfer.Mode = Convert.ToInt32(Txfer.Default);      
             InParamsTransfer.Segment = 1;                               // Segment Number
             InParamsTransfer.StartAddress = ApplicationData.TransferStartPosition;
             InParamsTransfer.Length = (int)i32SamplesToTransfer;        // Transfer Length
@@ -356,8 +356,8 @@ namespace ComplexTrigger
                     FileHeader.DCOffset = ChannelConfig.DCOffset;
                     // Binary files always record one segment numbered 1; other formats carry the
                     // configured segment count and the transferred segment.
-                    FileHeader.SegmentCount = ((int)SaveFormat.CS_BINARY == ApplicationData.SaveFormat) ? 1 : ApplicationData.TransferSegmentCount;
-                    FileHeader.SegmentNumber = ((int)SaveFormat.CS_BINARY == ApplicationData.SaveFormat) ? 1 : InParamsTransfer.Segment;
+                    FileHeader.SegmentCount = ((int)SaveType.Sig == ApplicationData.SaveFormat) ? 1 : ApplicationData.TransferSegmentCount;
+                    FileHeader.SegmentNumber = ((int)SaveType.Sig == ApplicationData.SaveFormat) ? 1 : InParamsTransfer.Segment;
                     FileHeader.AverageCount = 0;
                     int sampleSize = AcquisitionConfig.SampleSize;
                     // Only 1, 2 and 4 byte samples are handled; any other size frees the buffer
@@ -370,7 +370,7 @@ namespace ComplexTrigger
                             //  Copy data from InParamsTransfer.DataBuffer (unmanaged memory) to szBuffer (managed memory)
                             Marshal.Copy (new System.IntPtr(((System.IntPtr)InParamsTransfer.DataBuffer).ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi8Buffer, 0, i32SamplesToSave);
                                                     
-                            if ((int)SaveFormat.CS_VOLTS == ApplicationData.SaveFormat)
+                            if ((int)SaveType.Float == ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
                                     i32SamplesToSave,
@@ -382,7 +382,7 @@ namespace ComplexTrigger
                                     pi8Buffer,
                                     pfBuffer);
 
-                                i32Result = NorrevelMisc.CsAs_SaveFile(szFilename, pfBuffer, (int)SaveFormat.CS_VOLTS, ref FileHeader);
+                                i32Result = NorrevelMisc.CsAs_SaveFile(szFilename, pfBuffer, (int)SaveType.Float, ref FileHeader);
                             }
                             else
                             {
@@ -396,7 +396,7 @@ namespace ComplexTrigger
                             short[]  pi16Buffer = new short[i32SamplesToSave];
                             //  Copy data from InParamsTransfer.DataBuffer (unmanaged memory) to szBuffer (managed memory)
                             Marshal.Copy (new System.IntPtr(((System.IntPtr)InParamsTransfer.DataBuffer).ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi16Buffer, 0, i32SamplesToSave);
-                            if ((int)SaveFormat.CS_VOLTS == (int)ApplicationData.SaveFormat)
+                            if ((int)SaveType.Float == (int)ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
                                     i32SamplesToSave,
@@ -408,7 +408,7 @@ namespace ComplexTrigger
                                     pi16Buffer,
                                     pfBuffer);
 
-                                i32Result = NorrevelMisc.CsAs_SaveFile(szFilename, pfBuffer, (int)SaveFormat.CS_VOLTS, ref FileHeader);
+                                i32Result = NorrevelMisc.CsAs_SaveFile(szFilename, pfBuffer, (int)SaveType.Float, ref FileHeader);
                             }
                             else
                             {
@@ -422,7 +422,7 @@ namespace ComplexTrigger
                             int[]  pi32Buffer = new Int32[i32SamplesToSave];
                             //  Copy data from InParamsTransfer.DataBuffer (unmanaged memory) to szBuffer (managed memory)
                             Marshal.Copy (new System.IntPtr(((System.IntPtr)InParamsTransfer.DataBuffer).ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi32Buffer, 0, i32SamplesToSave);
-                            if ((int)SaveFormat.CS_VOLTS == ApplicationData.SaveFormat)
+                            if ((int)SaveType.Float == ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
                                     i32SamplesToSave,
@@ -434,7 +434,7 @@ namespace ComplexTrigger
                                     pi32Buffer,
                                     pfBuffer);
 
-                                i32Result = NorrevelMisc.CsAs_SaveFile(szFilename, pfBuffer, (int)SaveFormat.CS_VOLTS, ref FileHeader);
+                                i32Result = NorrevelMisc.CsAs_SaveFile(szFilename, pfBuffer, (int)SaveType.Float, ref FileHeader);
                             }
                             else
                             {
@@ -458,7 +458,7 @@ namespace ComplexTrigger
                         // Multiplying by zero sets the result to 0, which Main treats as no
                         // completed acquisition and prints no completion message.
                         returnCode = returnCode * 0;
-                        if ((int)TransferFileStatusReturnCodes.CS_MISC_FILE_OPEN_ERROR == i32Result)
+                        if ((int)NorrevelMisc.CsMiscError == i32Result)
                         {
                             System.Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
                         }

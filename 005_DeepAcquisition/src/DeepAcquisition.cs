@@ -270,7 +270,7 @@ namespace DeepAcquisition
             String formatString = String.Format("{{0}}_CH{{1:D{0}}}-{{2:D{1}}}.dat", numChannelNumChars, numPageNumChars);
 
             // Specify the default transfer mode
-            inParams.Mode = Convert.ToInt32(AldaRix.Txfer.TxMODE_DEFAULT);
+            inParams.Mode = Convert.ToInt32(AldaRix.Txfer.Default);
 
             // Transfer the first segment
             inParams.Segment = 1;

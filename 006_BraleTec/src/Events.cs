@@ -44,7 +44,7 @@ namespace BraleTec
 			case CtrlTypes.CTRL_SHUTDOWN_EVENT:
 			case CtrlTypes.CTRL_CLOSE_EVENT:
 				eventWaits[0].Set();
-				NorrevelApi.CSDo(hSystem, (short)NorrevelApi.Action.AbortCapture);
+				NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Abort);
 				return true;
 			default:
 				return false;
@@ -87,7 +87,7 @@ namespace BraleTec
 				Console.Write("\n\nPress Ctrl-C to abort and quit if needed\n\n");
 				/* Read the Application ReadData and trigger timeout values */
 				applicationData = new AldaRix.ApplicationData();
-				i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int) NorrevelApi.Load.ApplicationData, ref applicationData);
+				i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int) IniData.Application, ref applicationData);
 				if (0 > i32Result) {
 					if (-15 == i32Result) {
 						Console.Write("\nCannot find " + szIniFile + " - using default application parameters");
@@ -136,7 +136,7 @@ namespace BraleTec
 				}
 
 				/* Commit Parameters into the driver and hardware */
-				i32Result = NorrevelApi.CSDo(hSystem, (short)NorrevelApi.Action.Commit);
+				i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Commit);
 				if (0 > i32Result) {
 					Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
 					NorrevelApi.CSFreeSystem(hSystem);
@@ -152,7 +152,7 @@ namespace BraleTec
 				*/
 				acquisitionConfig = new AldaRix.AcquisitionConfig();
 				acquisitionConfig.Size = Marshal.SizeOf(acquisitionConfig);
-				NorrevelApi.CSGet(hSystem, (int)NorrevelApi.Config.Acquisition, 2, ref acquisitionConfig);
+				NorrevelApi.CSGet(hSystem, (int)GetSet.Acquisition, 2, ref acquisitionConfig);
 
 				// The earliest valid sample lies SegmentSize before the end of the post-trigger
 				// data. With TriggerDelay 0, Depth 8192 and SegmentSize 10000, minPosition is
@@ -206,7 +206,7 @@ namespace BraleTec
 				threads[1].Name = "TransferThread";
 				threads[1].Start();
 				/* Start Acquisition */
-				i32Result = NorrevelApi.CSDo(hSystem, (short)NorrevelApi.Action.Start);
+				i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Start);
 				if (0 > i32Result) {
 					Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
 					NorrevelApi.CSFreeSystem(hSystem);

@@ -83,7 +83,7 @@ class TransferThread {
 		// The driver signals this event at EndOfAcquisition. If registration fails, Abort is set
 		// so the trigger thread and Main stop too.
 		ManualResetEvent transferEvent = new ManualResetEvent(false);
-		i32Result = AldaRix.NorrevelApi.CSGetEventHandle(hSystem, (int)AldaRix.NorrevelApi.EventType.EndOfAcquisition, transferEvent);
+		i32Result = AldaRix.NorrevelApi.CSGetEventHandle(hSystem, (int)AldaRix.CSEvents.EndBusy, transferEvent);
 		if (0 > i32Result) {
 			if (-59 == i32Result) {
 				Console.Write("\tEvents are not supported with this system\n");
@@ -112,13 +112,13 @@ class TransferThread {
 		}
 		// One buffer sized transferLength * SampleSize bytes is reused for every channel and
 		// capture. With 2-byte samples and a length of 8192, that is 16384 bytes.
-		inParamsTransferData.Mode = Convert.ToInt32(AldaRix.Txfer.AmplifierData);
+		inParamsTransferData.Mode = Convert.ToInt32(AldaRix.Txfer.DataAnalogOnly);
 		inParamsTransferData.Segment = 1;
 		inParamsTransferData.StartAddress = transferStart;
 		inParamsTransferData.Length = transferLength;
 
 		// VoltBuffer is allocated only for the volts format, and it holds one channel at a time.
-		if (saveFormat == (int)NorrevelApi.Save.Volts) {
+		if (saveFormat == (int)SaveType.Float) {
 			VoltBuffer = new float[transferLength];
 		}
 
@@ -150,7 +150,7 @@ class TransferThread {
 				ChannelConfig tempChannelConfig = new ChannelConfig();
 				tempChannelConfig.Size = Marshal.SizeOf(tempChannelConfig);
 				tempChannelConfig.ChannelIndex = i;
-				NorrevelApi.CSGet(hSystem, (int)NorrevelApi.Config.Channel, 2, ref tempChannelConfig);
+				NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, 2, ref tempChannelConfig);
 
 				/*Check if StartOffset is less than 0 */
 				StartOffset = inParamsTransferData.StartAddress - outParamsTransferData.ActualStart;
@@ -198,10 +198,10 @@ class TransferThread {
 							new IntPtr(((IntPtr)inParamsTransferData.DataBuffer).ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer1, 0,
 							SavedLength);
 						/* Convert to Volts before saving */
-						if (saveFormat == (int)NorrevelApi.Save.Volts) {
+						if (saveFormat == (int)SaveType.Float) {
 							NorrevelMisc.CsAs_ConvertToVolts(SavedLength, tempChannelConfig.InputRange, acqConfig.SampleSize, acqConfig.SampleOffset, acqConfig.SampleRes, tempChannelConfig.DCOffset, pDataBuffer1, VoltBuffer);
 
-							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, VoltBuffer, (int)NorrevelApi.Save.Volts, ref fileHeader);
+							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, VoltBuffer, (int)SaveType.Float, ref fileHeader);
 						}
 						else {
 							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, pDataBuffer1, saveFormat, ref fileHeader);
@@ -213,9 +213,9 @@ class TransferThread {
 							new IntPtr(((IntPtr)inParamsTransferData.DataBuffer).ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer2, 0,
 							SavedLength);
 						/* Convert to Volts before saving */
-						if (saveFormat == (int)NorrevelApi.Save.Volts) {
+						if (saveFormat == (int)SaveType.Float) {
 							NorrevelMisc.CsAs_ConvertToVolts(SavedLength, tempChannelConfig.InputRange, acqConfig.SampleSize, acqConfig.SampleOffset, acqConfig.SampleRes, tempChannelConfig.DCOffset, pDataBuffer2, VoltBuffer);
-							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, VoltBuffer, (int)NorrevelApi.Save.Volts, ref fileHeader);
+							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, VoltBuffer, (int)SaveType.Float, ref fileHeader);
 						}
 						else {
 							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, pDataBuffer2, saveFormat, ref fileHeader);
@@ -227,9 +227,9 @@ class TransferThread {
 							new IntPtr(((IntPtr)inParamsTransferData.DataBuffer).ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer4, 0,
 							SavedLength);
 						/* Convert to Volts before saving */
-						if (saveFormat == (int)NorrevelApi.Save.Volts) {
+						if (saveFormat == (int)SaveType.Float) {
 							NorrevelMisc.CsAs_ConvertToVolts(SavedLength, tempChannelConfig.InputRange, acqConfig.SampleSize, acqConfig.SampleOffset, acqConfig.SampleRes, tempChannelConfig.DCOffset, pDataBuffer4, VoltBuffer);
-							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, VoltBuffer, (int)NorrevelApi.Save.Volts, ref fileHeader);
+							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, VoltBuffer, (int)SaveType.Float, ref fileHeader);
 						}
 						else {
 							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, pDataBuffer4, saveFormat, ref fileHeader);
@@ -264,7 +264,7 @@ class TransferThread {
 
 			// The capture is restarted before Acquiring is set, so the trigger thread only begins
 			// its 3-second timeout once the hardware is armed.
-			NorrevelApi.CSDo(hSystem, (short)NorrevelApi.Action.Start);
+			NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Start);
 			eventAcquiring.Set();
 		}
 

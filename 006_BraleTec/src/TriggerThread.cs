@@ -41,7 +41,7 @@ namespace BraleTec
 		ManualResetEvent triggerEvent = new ManualResetEvent(false);
 		// The driver signals triggerEvent on each hardware trigger. If registration fails, Abort
 		// is set so the transfer thread and Main stop waiting instead of hanging.
-		i32Result = NorrevelApi.CSGetEventHandle(hSystem, (int)NorrevelApi.EventType.Trigger, triggerEvent);
+		i32Result = NorrevelApi.CSGetEventHandle(hSystem, (int)CSEvents.Triggered, triggerEvent);
 		if (0 > i32Result) {
 			if (-59 == i32Result) {
 				Console.Write("\tEvents are not supported with this system\n");
@@ -100,7 +100,7 @@ namespace BraleTec
 				// completes the capture and EndOfAcquisition follows.
 				case WaitHandle.WaitTimeout:
 					/* No trigger after 3 seconds we need to trigger it ourselves */
-					NorrevelApi.CSDo(hSystem, (short)NorrevelApi.Action.Trigger);
+					NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Force);
 					Console.Write("\tSoftware Trigger Set\n");
 					continue;
 			}

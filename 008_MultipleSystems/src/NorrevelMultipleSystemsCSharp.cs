@@ -199,7 +199,7 @@ namespace MultipleSystems
             AldaRix.InParamsTransferData inparam = new AldaRix.InParamsTransferData();
             AldaRix.OutParamsTransferData outparam = new AldaRix.OutParamsTransferData();
 
-            inparam.Mode = Convert.ToInt32((int)AldaRix.Txfer.TxTsDefault);
+            inparam.Mode = Convert.ToInt32((int)AldaRix.Txfer.Default);
             inparam.Segment = 1;
             inparam.StartAddress = ApplicationData.TransferStartPosition;
             inparam.Length = i32BufferSize;

@@ -33,7 +33,7 @@ namespace RendaTor
             // Initializes the CompuScope Instrument
             i32Result = NorrevelApi.CSInitialize();
 
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));
                 return;
@@ -42,7 +42,7 @@ namespace RendaTor
             // Creates a handle to the system that was just initialized. This function can also scan for
             // a range of systems or a range of adapters or both.
             i32Result = NorrevelApi.CSGetSystem(out hSystem, 0, 0, 0, 0);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));
                 return;
@@ -52,7 +52,7 @@ namespace RendaTor
             SystemInfo = new SystemInfo();
             SystemInfo.Size = Marshal.SizeOf(SystemInfo);
             i32Result = NorrevelApi.CSGetSystemInfo(hSystem, ref SystemInfo);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));
                 NorrevelApi.CSFreeSystem(hSystem);
@@ -63,10 +63,10 @@ namespace RendaTor
             ChannelConfig = new ChannelConfig();
             ApplicationData = new ApplicationData();
 
-            i32Result = AldaRix.NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int)AldaRix.CsAs_LoadOptions.APPLICATION_CONFIG, ref ApplicationData);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            i32Result = AldaRix.NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int)AldaRix.IniData.Application, ref ApplicationData);
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
-                if (AldaRix.CsNorrevelError.CS_INI_FILE_NOT_FOUND == i32Result)
+                if (AldaRix.NorrevelMisc.CsInvalidFilename == i32Result)
                     Console.Write("\nCannot find " + szIniFile + " - using default application parameters");
                 else
                 {
@@ -75,12 +75,12 @@ namespace RendaTor
                     return;
                 }
             }
-            else if (AldaRix.CsAs_Warning.CS_INI_APPLICATION_SECTION_NOT_FOUND == i32Result)
+            else if (AldaRix.NorrevelMisc.CsUsingDefaultAppData == i32Result)
                 Console.Write("\nNo ini entry for application data. Using defaults");
 
             //To simplify the display of multiple channels we force the save format to volts (float), not ADC (signed integer)
             //The .NET interpretation of ADC (signed integer) ISN'T signed, its unsigned. This prevents correct viewing
-            if ((int)AldaRix.CsAs_SaveFormat.FMT_VOLTS != ApplicationData.SaveFormat)
+            if ((int)AldaRix.SaveType.Float != ApplicationData.SaveFormat)
             {
                 Console.Write("\nError: Wrong save file format");
                 Console.Write("\nThis program only saves data as voltages in float format\n");
@@ -94,9 +94,9 @@ namespace RendaTor
             //combines all the necessary configuration functions in one top level routine.
             int i32InvalidParamIndication = 0;
             i32Result = AldaRix.NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, 1, szIniFile, ref i32InvalidParamIndication);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
-                if (AldaRix.CsNorrevelError.CS_INI_FILE_NOT_FOUND == i32Result)
+                if (AldaRix.NorrevelMisc.CsInvalidFilename == i32Result)
                     Console.Write("\nCannot find " + szIniFile + " - using default parameters.\n");
                 else
                 {
@@ -126,15 +126,15 @@ namespace RendaTor
 
             //Configure Multi record Averaging Mode and number of averages
             i32Result = ConfigureMulRecAveraging(NumOfAverages);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 NorrevelApi.CSFreeSystem(hSystem);
                 return;
             }
 
             //Commits the new parameters to the driver and the instrument.
-            i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.ActionCodes.ACTION_COMMIT);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Commit);
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));
                 NorrevelApi.CSFreeSystem(hSystem);
@@ -146,8 +146,8 @@ namespace RendaTor
             AcquisitionConfig.Size = Marshal.SizeOf(AcquisitionConfig);
             // The values are read back after commit because the driver may have adjusted them.
             // TransferData relies on these values for its address limits.
-            i32Result = NorrevelApi.CSGet(hSystem, (int)AldaRix.CS_SYSTEM_CFG.CS_ACQUISITION, (int)AldaRix.CS_ACQ_CFG.CS_ACQUISITION_CONFIGURATION, ref AcquisitionConfig);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            i32Result = NorrevelApi.CSGet(hSystem, (int)AldaRix.GetSet.Acquisition, (int)AldaRix.GetSetConf.AcquisitionConfiguration, ref AcquisitionConfig);
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));
                 NorrevelApi.CSFreeSystem(hSystem);
@@ -155,8 +155,8 @@ namespace RendaTor
             }
 
             //Start the acquisition
-            i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.ActionCodes.ACTION_START);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+            i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Start);
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));
                 NorrevelApi.CSFreeSystem(hSystem);
@@ -204,7 +204,7 @@ namespace RendaTor
                 // The key is read as "NumOfAverage", without an s. If the section exists but the
                 // key does not, the default is returned.
                 NumOfAverages = cIniFile.IniReadInt(MulrecAverageIniSection, "NumOfAverage", _DefaultNumOfAverages);
-                i32Status = AldaRix.CsNorrevelError.CS_SUCCESS;
+                i32Status = AldaRix.NorrevelMisc.CsSuccess;
             }
             return i32Status;
         }
@@ -218,27 +218,27 @@ namespace RendaTor
             //Get the acquisition configuration
             AcquisitionConfig = new AcquisitionConfig();
             AcquisitionConfig.Size = Marshal.SizeOf(AcquisitionConfig);
-            NorrevelApi.CSGet(hSystem, (int)CS_SYSTEM_CFG.CS_ACQUISITION, (int)CS_ACQ_CFG.CS_CURRENT_CONFIGURATION, ref AcquisitionConfig);
+            NorrevelApi.CSGet(hSystem, (int)GetSet.Acquisition, (int)GetSetConf.CurrentConfiguration, ref AcquisitionConfig);
 
             //Get system capabilities to determine is MulRec Averaging TD is possible
-            NorrevelApi.CSGet(hSystem, (int)CS_SYSTEM_CAPS.CS_SYSTEM, (int)CS_SYSTEM_CAPS.CS_SYSTEM_CAPS_ACQUISITION, ref i64value);
+            NorrevelApi.CSGet(hSystem, (int)GetSet.System, (int)GetSet.ExtendedBoardOptions, ref i64value);
 
             //Which averaging mode should we use?
             string MulrecAveragingModeName = "MulRec Averaging TD";
             // The low 32 bits of the capability word describe image 1 and the high 32 bits
             // describe image 2. Image 1 is checked first, so it wins when both images offer the
             // mode.
-            if ((i64value & (long)CS_SYSTEM_CAPS_ACQ.CS_CAP_ACQ_AVG_MULREC_TD) != 0)
+            if ((i64value & (long)Expert.BBOptionsMulRecAvgTd) != 0)
             {
                 Console.Write("\nSelecting {0} from image 1.\n", MulrecAveragingModeName);
                 // The image flag is ORed into the existing mode, so the loaded acquisition
                 // settings are kept.
-                AcquisitionConfig.Mode |= (int)CS_ACQ_CAPS.CS_CAP_IMAGE1;
+                AcquisitionConfig.Mode |= (int)Modes.User1;
             }
-            else if (((i64value >> 32) & (long)CS_SYSTEM_CAPS_ACQ.CS_CAP_ACQ_AVG_MULREC_TD) != 0)
+            else if (((i64value >> 32) & (long)Expert.BBOptionsMulRecAvgTd) != 0)
             {
                 Console.Write("\nSelecting {0} from image 2.\n", MulrecAveragingModeName);
-                AcquisitionConfig.Mode |= (int)CS_ACQ_CAPS.CS_CAP_IMAGE2;
+                AcquisitionConfig.Mode |= (int)Modes.User2;
             }
             else
             {
@@ -246,15 +246,15 @@ namespace RendaTor
                 Console.Write("\n{0} is not support on the current system.", MulrecAveragingModeName);
                 MulrecAveragingModeName = "MulRec Averaging";
                 Console.Write("\n looking for {0}.", MulrecAveragingModeName);
-                if ((i64value & (long)CS_SYSTEM_CAPS_ACQ.CS_CAP_ACQ_AVG_MULREC) != 0)
+                if ((i64value & (long)Expert.BBOptionsMulRecAvg) != 0)
                 {
                     Console.Write("\nSelecting {0} from image 1.\n", MulrecAveragingModeName);
-                    AcquisitionConfig.Mode |= (int)CS_ACQ_CAPS.CS_CAP_IMAGE1;
+                    AcquisitionConfig.Mode |= (int)Modes.User1;
                 }
-                else if (((i64value >> 32) & (long)CS_SYSTEM_CAPS_ACQ.CS_CAP_ACQ_AVG_MULREC) != 0)
+                else if (((i64value >> 32) & (long)Expert.BBOptionsMulRecAvg) != 0)
                 {
                     Console.Write("\nSelecting {0} from image 2.\n", MulrecAveragingModeName);
-                    AcquisitionConfig.Mode |= (int)CS_ACQ_CAPS.CS_CAP_IMAGE2;
+                    AcquisitionConfig.Mode |= (int)Modes.User2;
                 }
                 else
                 {
@@ -267,8 +267,8 @@ namespace RendaTor
             }
 
             // Set the configuration
-            i32Status = NorrevelApi.CSSet(hSystem, (int)CS_SYSTEM_CFG.CS_ACQUISITION, ref AcquisitionConfig);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Status))
+            i32Status = NorrevelApi.CSSet(hSystem, (int)GetSet.Acquisition, ref AcquisitionConfig);
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Status))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Status)));
                 return i32Status;
@@ -276,14 +276,14 @@ namespace RendaTor
 
             // The averaging count is set after the acquisition mode has been set. Main commits
             // both values together afterwards.
-            i32Status = NorrevelApi.CSSet(hSystem, (int)CS_AVG_CFG.CS_MULREC_AVG_AVERAGES, ref NumOfAverages);
-            if (AldaRix.CsNorrevelError.CS_FAILED(i32Status))
+            i32Status = NorrevelApi.CSSet(hSystem, (int)GetSet.MulRecAverageCount, ref NumOfAverages);
+            if (AldaRix.NorrevelMisc.NorrevelFailed(i32Status))
             {
                 Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Status)));
                 return i32Status;
             }
 
-            return AldaRix.CsNorrevelError.CS_SUCCESS;
+            return AldaRix.NorrevelMisc.CsSuccess;
         }
 
         /// <summary>
@@ -335,7 +335,7 @@ namespace RendaTor
 
             // Allocate memory for transfer buffer
             InParams = new InParamsTransferData();
-            InParams.Mode = Convert.ToInt32(Txfer.TxMODE_DATA_32);
+            InParams.Mode = Convert.ToInt32(Txfer.Data32);
 
             // The buffer is sized in bytes as samples times sample size. It is shared by every
             // segment and channel, and freed on every exit path from this method.
@@ -384,7 +384,7 @@ namespace RendaTor
                     // Transfer data from digitizer to memory buffer
                     i32Result = NorrevelApi.CSTransfer(hSystem, ref InParams, out OutParams);
 
-                    if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+                    if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
                     {
                         Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));
                         // The buffer is freed before returning the error so that an early exit
@@ -396,7 +396,7 @@ namespace RendaTor
                     // Get input range, dc offset and other Channel information for data conversion.      
                     ChannelConfig.Size = Marshal.SizeOf(ChannelConfig);
                     ChannelConfig.ChannelIndex = Channel;
-                    i32Result = NorrevelApi.CSGet(hSystem, (int)CS_SYSTEM_CFG.CS_CHANNEL, (int)CS_ACQ_CFG.CS_ACQUISITION_CONFIGURATION, ref ChannelConfig);
+                    i32Result = NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, (int)GetSetConf.AcquisitionConfiguration, ref ChannelConfig);
 
                     // Find the offset that CompuScope actually transferred
                     i64BufferOffset = ((InParams.StartAddress - OutParams.ActualStart));
@@ -432,8 +432,8 @@ namespace RendaTor
                     uFileLayout.DCOffset = ChannelConfig.DCOffset;
                     // A wave-format file holds one segment, so its count and number are forced to
                     // 1. Other formats keep the real segment count and number.
-                    uFileLayout.SegmentCount = (int)AldaRix.CsAs_SaveFormat.FMT_WAVE == ApplicationData.SaveFormat ? 1 : ApplicationData.TransferSegmentCount;
-                    uFileLayout.SegmentNumber = (int)AldaRix.CsAs_SaveFormat.FMT_WAVE == ApplicationData.SaveFormat ? 1 : Segment;
+                    uFileLayout.SegmentCount = (int)AldaRix.SaveType.Sig == ApplicationData.SaveFormat ? 1 : ApplicationData.TransferSegmentCount;
+                    uFileLayout.SegmentNumber = (int)AldaRix.SaveType.Sig == ApplicationData.SaveFormat ? 1 : Segment;
                     uFileLayout.AverageCount = NumOfAverages;
 
                     // The averaged samples hold the sum of NumOfAverages records, so the DC offset
@@ -451,10 +451,10 @@ namespace RendaTor
                                 //Since I plan on saving as voltages in float format, I'll convert inside AldaRix.NorrevelMisc.CsAs_ConvertToVolts
                                 Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + i64BufferOffset * AcquisitionConfig.SampleSize), bTransferBuffer, 0, i32SaveLength);
 
-                                if ((int)AldaRix.CsAs_SaveFormat.FMT_VOLTS == ApplicationData.SaveFormat)
+                                if ((int)AldaRix.SaveType.Float == ApplicationData.SaveFormat)
                                 {
                                     AldaRix.NorrevelMisc.CsAs_ConvertToVolts(i32SaveLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, DcOffsetForMulrecAveraging, bTransferBuffer, fTransferBuffer);
-                                    i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, fTransferBuffer, (int)AldaRix.CsAs_SaveFormat.FMT_VOLTS, ref uFileLayout);
+                                    i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, fTransferBuffer, (int)AldaRix.SaveType.Float, ref uFileLayout);
                                 }
                                 else
                                     i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, bTransferBuffer, ApplicationData.SaveFormat, ref uFileLayout);
@@ -466,10 +466,10 @@ namespace RendaTor
 
                                 Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + i64BufferOffset * AcquisitionConfig.SampleSize), iTransferBuffer, 0, i32SaveLength);
 
-                                if ((int)AldaRix.CsAs_SaveFormat.FMT_VOLTS == ApplicationData.SaveFormat)
+                                if ((int)AldaRix.SaveType.Float == ApplicationData.SaveFormat)
                                 {
                                     AldaRix.NorrevelMisc.CsAs_ConvertToVolts(i32SaveLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, DcOffsetForMulrecAveraging, iTransferBuffer, fTransferBuffer);
-                                    i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, fTransferBuffer, (int)AldaRix.CsAs_SaveFormat.FMT_VOLTS, ref uFileLayout);
+                                    i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, fTransferBuffer, (int)AldaRix.SaveType.Float, ref uFileLayout);
                                 }
                                 else
                                     i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, iTransferBuffer, ApplicationData.SaveFormat, ref uFileLayout);
@@ -481,10 +481,10 @@ namespace RendaTor
 
                                 Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + i64BufferOffset * AcquisitionConfig.SampleSize), iTransferBuffer, 0, i32SaveLength);
 
-                                if ((int)AldaRix.CsAs_SaveFormat.FMT_VOLTS == ApplicationData.SaveFormat)
+                                if ((int)AldaRix.SaveType.Float == ApplicationData.SaveFormat)
                                 {
                                     AldaRix.NorrevelMisc.CsAs_ConvertToVolts(i32SaveLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, DcOffsetForMulrecAveraging, iTransferBuffer, fTransferBuffer);
-                                    i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, fTransferBuffer, (int)AldaRix.CsAs_SaveFormat.FMT_VOLTS, ref uFileLayout);
+                                    i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, fTransferBuffer, (int)AldaRix.SaveType.Float, ref uFileLayout);
                                 }
                                 else
                                     i32Result = AldaRix.NorrevelMisc.CsAs_SaveFile(szFileName, iTransferBuffer, ApplicationData.SaveFormat, ref uFileLayout);
@@ -500,10 +500,10 @@ namespace RendaTor
 
                     // A save failure on one file does not stop the loop. It only makes the method
                     // return 0 instead of 1 once every channel and segment has been tried.
-                    if (AldaRix.CsNorrevelError.CS_FAILED(i32Result))
+                    if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
                     {
                         NumOfChannels = 0;
-                        if (AldaRix.CsAs_Warning.CS_FILE_CANT_OPEN == i32Result)
+                        if (AldaRix.NorrevelMisc.CsMiscError == i32Result)
                             Console.Write("\nFile Error: " + AldaRix.NorrevelMisc.CsAs_GetLastFileError());
                         else
                             Console.Write(string.Concat("\n", AldaRix.NorrevelMisc.GetErrorMessage(i32Result)));

@@ -33,6 +33,9 @@ namespace AldaRix
         public const int CsInvalidChannel = -23;
         public const int CsInvalidFilename = -15;
         public const int CsMiscError = -32767;
+
+        // The driver's status for a call that succeeded
+        public const int CsSuccess = 1;
         #endregion
 
         /// <summary>
@@ -41,6 +44,14 @@ namespace AldaRix
         /// </summary>
         private NorrevelMisc()
         {
+        }
+
+        /// <summary>
+        /// Every failed call returns a negative status.
+        /// </summary>
+        public static bool NorrevelFailed(int status)
+        {
+            return status < 0;
         }
 
         /// <summary>
