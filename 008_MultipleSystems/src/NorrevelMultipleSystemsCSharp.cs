@@ -128,7 +128,7 @@ namespace MultipleSystems
 
                 // The system info is refreshed before the handle is freed; the completion test
                 // below uses the transfer result from above.
-                i32Result = NorrevelApi.CSGetSystemInfo(hSystem, ref SystemInfo);
+                NorrevelApi.CSGetSystemInfo(hSystem, ref SystemInfo);
                 NorrevelApi.CSFreeSystem(hSystem);
 
                 if (0 < i32Result)
