@@ -2,7 +2,9 @@
    Each system is one board of two channels and two trigger engines with 2-byte samples. Channel 1
    carries a 0.5 V sine of 100 kHz, channel 2 a 0.3 V cosine of 250 kHz; address 0 of every
    segment is where channel 1 rises through 0 V. A channel as trigger source triggers at Start;
-   otherwise the board waits for Force, or for the trigger timeout when there is one. */
+   otherwise the board waits for Force, or for the trigger timeout when there is one. Image 1
+   (Modes.User1) offers multiple-record averaging: each segment holds the sum of count records, in
+   4-byte samples. */
 #include <math.h>
 #include <pthread.h>
 #include <stdio.h>
@@ -20,6 +22,8 @@
 #define SAMPLE_OFFSET 0
 #define CODE_MIN (SAMPLE_OFFSET - SAMPLE_RES)
 #define CODE_MAX (SAMPLE_OFFSET + SAMPLE_RES - 1)
+#define MAX_AVERAGES (1 << (32 - SAMPLE_BITS))   /* sums of codes that fit 32 bits */
+#define BB_OPTIONS_MULREC_AVG_TD 0x400
 #define STATUS_READY 0
 #define STATUS_WAIT_TRIGGER 1
 
@@ -28,6 +32,7 @@ typedef struct {
     AcquisitionConfig acquisition, applied;
     ChannelConfig channel[CHANNELS], appliedChannel[CHANNELS];
     TriggerConfig trigger[TRIGGERS], appliedTrigger[TRIGGERS];
+    uint32_t averages, appliedAverages;
     int status;
     unsigned armed;                      /* counts the starts, so an old timeout finds it changed */
 } Board;
@@ -54,6 +59,7 @@ static void set_defaults(Board *b)
         TriggerConfig t = { sizeof t, i + 1, i == 0 ? 1 : TRIG_SOURCE_DISABLE };
         b->trigger[i] = b->appliedTrigger[i] = t;
     }
+    b->averages = b->appliedAverages = 1;
     b->status = STATUS_READY;
 }
 
@@ -162,6 +168,10 @@ int32_t CsGet(void *system, int32_t what, int32_t config, void *value)
         status = CS_INVALID_HANDLE;
     else if (what == GS_BOARD_INFO)
         status = board_info(value);
+    else if (what == GS_SYSTEM && config == GS_EXTENDED_OPTIONS && value != NULL) {
+        *(int64_t *)value = BB_OPTIONS_MULREC_AVG_TD;      /* image 1 in the low 32 bits */
+        status = CS_SUCCESS;
+    }
     else if (what == GS_ACQUISITION || what == GS_CHANNEL || what == GS_TRIGGER) {
         if (config < CONF_CURRENT || config > CONF_ACQUIRED)
             status = CS_INVALID_PARAMS;
@@ -181,6 +191,16 @@ int32_t CsSet(void *system, int32_t what, void *value)
     b = board(system);
     if (b == NULL)
         status = CS_INVALID_HANDLE;
+    else if (what == GS_MULREC_AVG_COUNT) {
+        if (value == NULL)
+            status = CS_INVALID_PARAMS;
+        else if (*(uint32_t *)value < 1 || *(uint32_t *)value > MAX_AVERAGES)
+            status = CS_INVALID_AVERAGE_COUNT;
+        else {
+            b->averages = *(uint32_t *)value;
+            status = CS_SUCCESS;
+        }
+    }
     else if (what == GS_ACQUISITION || what == GS_CHANNEL || what == GS_TRIGGER) {
         if ((to = settings(b, what, 0, value, &status)) != NULL) {
             memcpy(to, value, settings_size(what));
@@ -212,7 +232,7 @@ static int32_t commit(Board *b)
     int i, j;
     if (a->i64SampleRate <= 0 || a->i64SampleRate > 1000000000)
         return CS_INVALID_SAMPLE_RATE;
-    if (channels_in_mode(a->u32Mode) == 0 || (a->u32Mode & ~(uint32_t)MODE_CHANNELS) != 0)
+    if (channels_in_mode(a->u32Mode) == 0 || (a->u32Mode & ~(uint32_t)(MODE_CHANNELS | MODE_USER1)) != 0)
         return CS_INVALID_MODE;
     if (a->u32SegmentCount < 1)
         return CS_INVALID_SEGMENT_COUNT;
@@ -232,6 +252,9 @@ static int32_t commit(Board *b)
         if (b->trigger[i].i32Source < TRIG_SOURCE_EXTERNAL || b->trigger[i].i32Source > CHANNELS)
             return CS_INVALID_TRIGGER_SOURCE;
     b->applied = *a;
+    b->appliedAverages = b->averages;
+    if (a->u32Mode & MODE_USER1)
+        b->applied.u32SampleSize = 4;
     memcpy(b->appliedChannel, b->channel, sizeof b->channel);
     memcpy(b->appliedTrigger, b->trigger, sizeof b->trigger);
     return CS_SUCCESS;
@@ -325,7 +348,9 @@ static int32_t sample(Board *b, int channel, int64_t address)
     const ChannelConfig *c = &b->appliedChannel[channel - 1];
     double code = norrevel_volts_to_code(signal_volts(channel, (double)address / b->applied.i64SampleRate), c->u32InputRange, SAMPLE_OFFSET, SAMPLE_RES, c->i32DcOffset);
     code = round(code);
-    return (int32_t)(code < CODE_MIN ? CODE_MIN : code > CODE_MAX ? CODE_MAX : code);
+    code = code < CODE_MIN ? CODE_MIN : code > CODE_MAX ? CODE_MAX : code;
+    /* Every record is alike, so the sum of the averaged records is count times one. */
+    return (int32_t)code * (b->applied.u32Mode & MODE_USER1 ? (int32_t)b->appliedAverages : 1);
 }
 
 /* Writes at most Length samples from the asked start, aligned down to 16 samples, within the
