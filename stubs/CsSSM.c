@@ -4,7 +4,8 @@
    segment is where channel 1 rises through 0 V. A channel as trigger source triggers at Start;
    otherwise the board waits for Force, or for the trigger timeout when there is one. Image 1
    (Modes.User1) offers multiple-record averaging: each segment holds the sum of count records, in
-   4-byte samples. */
+   4-byte samples. The board sets its Triggered and EndBusy events (made through the kernel32
+   stand-in) at the trigger, which ends the acquisition at once. */
 #include <math.h>
 #include <pthread.h>
 #include <stdio.h>
@@ -12,6 +13,9 @@
 #include <string.h>
 #include <time.h>
 #include "norrevel.h"
+
+void *CreateEventA(void *attributes, int manualReset, int initialState, const char *name);
+int SetEvent(void *event);
 
 #define SYSTEMS 2
 #define CHANNELS 2
@@ -26,6 +30,9 @@
 #define BB_OPTIONS_MULREC_AVG_TD 0x400
 #define STATUS_READY 0
 #define STATUS_WAIT_TRIGGER 1
+#define EVENT_TRIGGERED 0
+#define EVENT_END_BUSY 1
+#define EVENTS 3
 
 typedef struct {
     int used;
@@ -35,6 +42,7 @@ typedef struct {
     uint32_t averages, appliedAverages;
     int status;
     unsigned armed;                      /* counts the starts, so an old timeout finds it changed */
+    void *events[EVENTS];                /* CSEvents, made when first asked */
 } Board;
 
 static Board boards[SYSTEMS];
@@ -263,6 +271,8 @@ static int32_t commit(Board *b)
 static void trigger(Board *b)
 {
     b->status = STATUS_READY;
+    SetEvent(b->events[EVENT_TRIGGERED]);
+    SetEvent(b->events[EVENT_END_BUSY]);
 }
 
 struct timeout { Board *board; unsigned armed; int64_t microseconds; };
@@ -434,8 +444,38 @@ int32_t CsGetErrorString(int32_t code, char *buffer, int32_t size)
     return CS_SUCCESS;
 }
 
+int32_t CsGetEventHandle(void *system, uint32_t type, void **handle)
+{
+    int32_t status = CS_SUCCESS;
+    Board *b;
+    pthread_mutex_lock(&lock);
+    b = board(system);
+    if (b == NULL)
+        status = CS_INVALID_HANDLE;
+    else if (handle == NULL || type >= EVENTS)
+        status = CS_INVALID_PARAMS;
+    else {
+        if (b->events[type] == NULL)
+            b->events[type] = CreateEventA(NULL, 1, 0, NULL);
+        if (b->events[type] == NULL)
+            status = CS_EVENTS_NOT_SUPPORTED;
+        else
+            *handle = b->events[type];
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+/* A system still held when the process ends was never freed. */
+__attribute__((destructor)) static void report_held_systems(void)
+{
+    int i;
+    for (i = 0; i < SYSTEMS; i++)
+        if (boards[i].used)
+            fprintf(stderr, "CsSSM stand-in: system %d was not freed\n", i + 1);
+}
+
 /* What the simulated board has not got. */
-int32_t CsGetEventHandle(void *system, uint32_t type, void **handle) { (void)system; (void)type; (void)handle; return CS_EVENTS_NOT_SUPPORTED; }
 int32_t CsTransferEx(void *system, void *in, void *out) { (void)system; (void)in; (void)out; return CS_NOT_SUPPORTED; }
 int32_t CsGetSystemCaps(void *system, uint32_t id, void *buffer, uint32_t *size) { (void)system; (void)id; (void)buffer; (void)size; return CS_NOT_SUPPORTED; }
 int32_t CsTransferAS(void *system, void *in, void *out, int32_t *token) { (void)system; (void)in; (void)out; (void)token; return CS_NOT_SUPPORTED; }

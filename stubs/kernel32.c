@@ -1,11 +1,17 @@
 /* Stand-in for the calls of Windows' kernel32 that this project uses: the settings-file
-   (GetPrivateProfile*) calls, with Windows' behaviour. .NET finds it as libkernel32.so,
-   libKernel32.so and kernel32.dll.so. */
+   (GetPrivateProfile*) calls, with Windows' behaviour; console control handlers; VirtualAlloc and
+   VirtualFree; and event objects for the driver stand-in, made and set by callbacks that the
+   startup hook of stubs/ hands in. .NET finds it as libkernel32.so, libKernel32.so and
+   kernel32.dll.so. */
 #include <ctype.h>
+#include <pthread.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <sys/mman.h>
+#include <unistd.h>
 
 static char *trim(char *s)
 {
@@ -127,4 +133,93 @@ int GetPrivateProfileSection(const char *section, char *buffer, int size, const 
     if (s.length == 0)
         buffer[1] = '\0';
     return s.truncated ? size - 2 : s.length;
+}
+
+static void *(*make_event)(void);
+static int (*set_event)(void *event);
+
+void StandInSetEventCallbacks(void *(*make)(void), int (*set)(void *event))
+{
+    make_event = make;
+    set_event = set;
+}
+
+/* Every event is manual-reset and made unset, the only kind the driver stand-in asks for;
+   without the hook's callbacks there is none. */
+void *CreateEventA(void *attributes, int manualReset, int initialState, const char *name)
+{
+    (void)attributes; (void)manualReset; (void)initialState; (void)name;
+    return make_event ? make_event() : NULL;
+}
+
+int SetEvent(void *event)
+{
+    return set_event && event ? set_event(event) : 0;
+}
+
+#define MAX_HANDLERS 16
+static int (*handlers[MAX_HANDLERS])(uint32_t type);
+static int handlerCount;
+static pthread_mutex_t handlerLock = PTHREAD_MUTEX_INITIALIZER;
+
+int SetConsoleCtrlHandler(int (*handler)(uint32_t type), int add)
+{
+    int i, done = 0;
+    if (handler == NULL)
+        return 0;
+    pthread_mutex_lock(&handlerLock);
+    if (add && handlerCount < MAX_HANDLERS) {
+        handlers[handlerCount++] = handler;
+        done = 1;
+    }
+    for (i = handlerCount - 1; !add && i >= 0 && !done; i--)
+        if (handlers[i] == handler) {
+            memmove(&handlers[i], &handlers[i + 1], (handlerCount - i - 1) * sizeof handlers[0]);
+            handlerCount--;
+            done = 1;
+        }
+    pthread_mutex_unlock(&handlerLock);
+    return done;
+}
+
+/* The hook's Ctrl-C: the handlers run from the last added to the first until one returns TRUE;
+   returns whether one did, that is whether the process goes on. */
+int StandInConsoleCtrl(uint32_t type)
+{
+    int (*copy[MAX_HANDLERS])(uint32_t);
+    int i, count;
+    pthread_mutex_lock(&handlerLock);
+    count = handlerCount;
+    memcpy(copy, handlers, sizeof copy);
+    pthread_mutex_unlock(&handlerLock);
+    for (i = count - 1; i >= 0; i--)
+        if (copy[i](type))
+            return 1;
+    return 0;
+}
+
+#define MEM_COMMIT 0x1000
+#define MEM_RELEASE 0x8000
+#define PAGE_READWRITE 0x04
+
+/* Committed read-write memory; a page in front keeps the size for VirtualFree. */
+void *VirtualAlloc(void *address, uint32_t size, uint32_t type, uint32_t protect)
+{
+    size_t page = (size_t)sysconf(_SC_PAGESIZE), total = page + size;
+    char *block;
+    if (address != NULL || size == 0 || !(type & MEM_COMMIT) || protect != PAGE_READWRITE)
+        return NULL;
+    block = mmap(NULL, total, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS, -1, 0);
+    if (block == MAP_FAILED)
+        return NULL;
+    *(size_t *)block = total;
+    return block + page;
+}
+
+int VirtualFree(void *address, uint32_t size, uint32_t type)
+{
+    char *block = (char *)address - sysconf(_SC_PAGESIZE);
+    if (address == NULL || size != 0 || type != MEM_RELEASE)
+        return 0;
+    return munmap(block, *(size_t *)block) == 0;
 }
