@@ -86,8 +86,8 @@ namespace NorrevelTests
         }
 
         /// <summary>
-        /// Checks that a volts file holds Length values that follow times the channel's signal
-        /// from its Start address on; returns Start.
+        /// Checks that a volts file holds Length values, each the channel's signal at its address
+        /// (from Start on) multiplied by times; returns Start.
         /// </summary>
         public static long AssertVolts(string file, int channel, double times = 1)
         {
