@@ -5,7 +5,7 @@
    otherwise the board waits for Force, or for the trigger timeout when there is one. Image 1
    (Modes.User1) offers multiple-record averaging: each segment holds the sum of count records, in
    4-byte samples. The board sets its Triggered and EndBusy events (made through the kernel32
-   stand-in) at the trigger, which ends the acquisition at once. */
+   stand-in when the system is taken) at the trigger, which ends the acquisition at once. */
 #include <math.h>
 #include <pthread.h>
 #include <stdio.h>
@@ -42,7 +42,7 @@ typedef struct {
     uint32_t averages, appliedAverages;
     int status;
     unsigned armed;                      /* counts the starts, so an old timeout finds it changed */
-    void *events[EVENTS];                /* CSEvents, made when first asked */
+    void *events[EVENTS];                /* CSEvents, made when the system is taken */
 } Board;
 
 static Board boards[SYSTEMS];
@@ -78,7 +78,7 @@ int32_t CsInitialize(void)
 
 int32_t CsGetSystem(void **system, uint32_t boardType, uint32_t channels, uint32_t samples, int16_t index)
 {
-    int i;
+    int i, e;
     (void)boardType; (void)channels; (void)samples; (void)index;
     if (system == NULL)
         return CS_INVALID_PARAMS;
@@ -88,6 +88,8 @@ int32_t CsGetSystem(void **system, uint32_t boardType, uint32_t channels, uint32
     if (i < SYSTEMS) {
         boards[i].used = 1;
         set_defaults(&boards[i]);
+        for (e = 0; e < EVENTS; e++)    /* so a set before a thread takes the handle is kept */
+            boards[i].events[e] = CreateEventA(NULL, 1, 0, NULL);
         *system = (void *)(intptr_t)(i + 1);
     }
     pthread_mutex_unlock(&lock);
@@ -454,14 +456,10 @@ int32_t CsGetEventHandle(void *system, uint32_t type, void **handle)
         status = CS_INVALID_HANDLE;
     else if (handle == NULL || type >= EVENTS)
         status = CS_INVALID_PARAMS;
-    else {
-        if (b->events[type] == NULL)
-            b->events[type] = CreateEventA(NULL, 1, 0, NULL);
-        if (b->events[type] == NULL)
-            status = CS_EVENTS_NOT_SUPPORTED;
-        else
-            *handle = b->events[type];
-    }
+    else if (b->events[type] == NULL)
+        status = CS_EVENTS_NOT_SUPPORTED;
+    else
+        *handle = b->events[type];
     pthread_mutex_unlock(&lock);
     return status;
 }

@@ -22,6 +22,18 @@ namespace NorrevelTests
                 Programs.AssertVolts(Path.Combine(folder, "Events_CH" + channel + "_Acq1.dat"), channel);
         }
 
+        // A channel triggers at Start, before the transfer thread takes its event's handle.
+        [Fact]
+        public void EventsCompletesACaptureTriggeredByAChannel()
+        {
+            string folder = Programs.NewFolder(("Events.ini", Programs.Board + Programs.Application("Events", 2, "Start=-100\nLength=2000\n")));
+            string output = Programs.Run("006_BraleTec", folder);
+            Assert.Contains("Recieved TRIGGERED Event", output);
+            Assert.Contains("Application Completed", output);
+            for (int channel = 1; channel <= 2; channel++)
+                Programs.AssertVolts(Path.Combine(folder, "Events_CH" + channel + "_Acq1.dat"), channel);
+        }
+
         [Fact]
         public void CtrlCWhileWaitingForTheTriggerAbortsAndFreesTheSystem()
         {

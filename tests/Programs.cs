@@ -53,16 +53,20 @@ namespace NorrevelTests
         }
 
         /// <summary>
-        /// Everything the program printed; it must end by itself with exit code 0.
+        /// Everything the program printed; it must end by itself within a minute (else it is
+        /// killed) with exit code 0.
         /// </summary>
         public static string Run(string program, string folder)
         {
             using Process process = Start(program, folder);
             var error = process.StandardError.ReadToEndAsync();
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(60000), program + " did not end");
-            Assert.True(process.ExitCode == 0, output + error.Result);
-            return output + error.Result;
+            var output = process.StandardOutput.ReadToEndAsync();
+            bool ended = process.WaitForExit(60000);
+            if (!ended)
+                process.Kill(true);
+            Assert.True(ended, program + " did not end");
+            Assert.True(process.ExitCode == 0, output.Result + error.Result);
+            return output.Result + error.Result;
         }
 
         /// <summary>
