@@ -94,6 +94,13 @@ namespace NorrevelTests
             Assert.Contains("Invalid depth: the depth is over the segment size.", output);
             Assert.DoesNotContain("Acquisition completed", output);
 
+            // A page before a channel's last that cannot be saved is reported, and no completion.
+            folder = Programs.NewFolder(("DeepAcquisition.ini", Programs.Board + Programs.Application("Page", 2, "Start=0\nLength=4096\nPageSize=1024\n")));
+            Directory.CreateDirectory(Path.Combine(folder, "Page_CH1-2.dat"));
+            output = Programs.Run("005_DeepAcquisition", folder);
+            Assert.Contains("File Error: Cannot open Page_CH1-2.dat", output);
+            Assert.DoesNotContain("Acquisition completed", output);
+
             // A save into a folder that does not exist is a file error, and no system reports its
             // channels saved.
             folder = Programs.NewFolder(

@@ -568,6 +568,24 @@ namespace DeepAcquisition
 
 
 
+                    // Each page's save result is checked. A failed page is reported and the
+                    // remaining pages and channels are still tried.
+                    if (0 > i32Result)
+                    {
+                        successfulSaveFile = false;
+
+                        // File errors carry their own message from the file layer rather than from the
+                        // driver error table.
+                        if (CS_GAGESCOPE_FILE_ERROR == i32Result)
+                        {
+                            Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
+                        }
+                        else
+                        {
+                            Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
+                        }
+                    }
+
                     pageNumber += 1;
                     // The remaining length drops by the samples kept, while the address below
                     // always moves by a whole page. A short page therefore ends the loop only once
@@ -577,24 +595,6 @@ namespace DeepAcquisition
                     // whatever the driver returned, so page N always begins at start + (N-1) *
                     // pageSize.
                     inParams.StartAddress += pageSize;
-                }
-
-                // Only the result of the last call in the page loop is checked here. A failed save
-                // on an earlier page is overwritten by later calls.
-                if (0 > i32Result)
-                {
-                    successfulSaveFile = false;
-
-                    // File errors carry their own message from the file layer rather than from the
-                    // driver error table.
-                    if (CS_GAGESCOPE_FILE_ERROR == i32Result)
-                    {
-                        Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
-                    }
-                    else
-                    {
-                        Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
-                    }
                 }
 
                 // Free the raw buffer
