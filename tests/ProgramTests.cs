@@ -43,21 +43,23 @@ namespace NorrevelTests
             }
         }
 
+        // With a trigger delay the acquisition ends at TriggerDelay + Depth (6096), past Depth.
         [Fact]
         public void DeepAcquisitionSavesPagesCoveringTheTransferLength()
         {
-            string folder = Programs.NewFolder(("DeepAcquisition.ini", Programs.Board + Programs.Application("Page", 2, "Start=0\nLength=4096\nPageSize=1024\n")));
+            string board = Programs.Board.Replace("TriggerDelay=0", "TriggerDelay=2000");
+            string folder = Programs.NewFolder(("DeepAcquisition.ini", board + Programs.Application("Page", 2, "Start=2000\nLength=4096\nPageSize=1024\n")));
             Assert.Contains("Acquisition completed", Programs.Run("005_DeepAcquisition", folder));
             for (int channel = 1; channel <= 2; channel++)
             {
-                long next = 0;
+                long next = 2000;
                 for (int page = 1; page <= 4; page++)
                 {
                     string file = Path.Combine(folder, "Page_CH" + channel + "-" + page + ".dat");
                     Assert.Equal(next, Programs.AssertVolts(file, channel));
                     next += Programs.Header(file, "Length");
                 }
-                Assert.Equal(4096, next);
+                Assert.Equal(2000 + 4096, next);
             }
             Assert.Equal(8, Directory.GetFiles(folder, "Page_*").Length);
         }

@@ -338,7 +338,7 @@ namespace DeepAcquisition
                     inParams.Length += extraData;
 
                     // Stop once the start address is past the end of the acquisition
-                    if (inParams.StartAddress >= AcquisitionConfig.Depth)
+                    if (inParams.StartAddress >= AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth)
                     {
                         break;
                     }
