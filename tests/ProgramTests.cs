@@ -80,18 +80,26 @@ namespace NorrevelTests
         [Fact]
         public void ErrorPathsTheProgramsCheck()
         {
-            // No settings file: the board's own settings, and the run still completes.
-            string output = Programs.Run("001_Acquire", Programs.NewFolder());
+            // No settings file: the board's own settings and the application defaults, and the
+            // run still completes.
+            string folder = Programs.NewFolder();
+            string output = Programs.Run("001_Acquire", folder);
             Assert.Contains("Cannot find Acquire.ini - using default application parameters", output);
             Assert.Contains("Cannot find Acquire.ini - using default parameters.", output);
             Assert.Contains("Acquisition completed", output);
+            for (int channel = 1; channel <= 2; channel++)
+            {
+                string file = Path.Combine(folder, "Data_CH" + channel + ".dat");
+                Assert.Equal(4096, Programs.Header(file, "Length"));
+                Programs.AssertVolts(file, channel);
+            }
 
             // A settings file without application data.
             output = Programs.Run("002_ComplexTrigger", Programs.NewFolder(("ComplexTrigger.ini", Programs.Board)));
             Assert.Contains("No ini entry for application data. Using defaults", output);
 
             // A commit the board refuses prints its text and acquires nothing.
-            string folder = Programs.NewFolder(("DeepAcquisition.ini", Programs.Board.Replace("Depth=4096", "Depth=8192") + Programs.Application("Page", 2)));
+            folder = Programs.NewFolder(("DeepAcquisition.ini", Programs.Board.Replace("Depth=4096", "Depth=8192") + Programs.Application("Page", 2)));
             output = Programs.Run("005_DeepAcquisition", folder);
             Assert.Contains("Invalid depth: the depth is over the segment size.", output);
             Assert.DoesNotContain("Acquisition completed", output);

@@ -23,6 +23,15 @@ namespace AldaRix
         string strSaveFileName;
 
         /// <summary>
+        /// Holds the support library's application defaults, so the entries a settings file lacks
+        /// keep them.
+        /// </summary>
+        public ApplicationData()
+        {
+            NorrevelMisc.CsAs_SetApplicationDefaults(out this);
+        }
+
+        /// <summary>
         /// Addresses are relative to the trigger, so a negative start reaches pre-trigger data.
         /// </summary>
         public Int64 TransferStartPosition { get { return this.i64TransferStartPosition; } set { this.i64TransferStartPosition = value; } }
