@@ -111,6 +111,11 @@ namespace NorrevelTests
             Assert.Contains("File Error: Cannot open Page_CH1-2.dat", output);
             Assert.DoesNotContain("Acquisition completed", output);
 
+            // 006: a channel that cannot be saved ends the run as aborted, not completed.
+            output = Programs.Run("006_BraleTec", Programs.NewFolder(("Events.ini", Programs.Board + Programs.Application("missing/Events", 2))));
+            Assert.Contains("File Error: Cannot open missing/Events_CH2_Acq1.dat", output);
+            Assert.Contains("Application Aborted", output);
+
             // A save into a folder that does not exist is a file error, and no system reports its
             // channels saved.
             folder = Programs.NewFolder(

@@ -222,10 +222,8 @@ namespace ComplexTrigger
 
             // Verify the transfer length.  Given the chosen start position, what is the maximum number of samples
             // that can be transferred for a complete transfer?
-            // i64PreTriggerSamples has been substituted for (Start + Transfer.Lenght)
-            i64MaxBufferSize = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - i64PreTriggerSamples;
-            // The limit is taken from the earliest start, not from the requested start, so a later
-            // start with a long length is not shortened here.
+            // The limit is taken from the requested start; a start past the end leaves no samples.
+            i64MaxBufferSize = Math.Max(0, AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - ApplicationData.TransferStartPosition);
             if (ApplicationData.TransferLength > i64MaxBufferSize)
             {
                 // Tell the user that the transfer length is invalid, and correct it.

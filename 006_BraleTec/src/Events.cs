@@ -29,6 +29,11 @@ namespace BraleTec
 
 		public delegate bool HandlerRoutine(CtrlTypes CtrlType);
 
+		/// <summary>
+		/// Kept referenced for the life of the process, since native code calls it at Ctrl-C.
+		/// </summary>
+		private static HandlerRoutine handlerRoutine = new HandlerRoutine(ControlHandler);
+
 		[DllImport("Kernel32")]
 		public static extern bool SetConsoleCtrlHandler(HandlerRoutine Handler, bool Add);
 
@@ -145,7 +150,7 @@ namespace BraleTec
 				}
 
 				/* Install our CtrlHandler so we exit cleanly */
-				SetConsoleCtrlHandler(new HandlerRoutine(ControlHandler), true);
+				SetConsoleCtrlHandler(handlerRoutine, true);
 
 				/* Check acquisition configuration to ensure that transfer length and start address
 				* are within acceptable ranges.
@@ -163,8 +168,10 @@ namespace BraleTec
 					applicationData.TransferStartPosition = minPosition;
 				}
 
-				// In the same example, maxLength = 0 + 8192 - (-1808) = 10000, the whole segment.
-				long maxLength = acquisitionConfig.TriggerDelay + acquisitionConfig.Depth - minPosition;
+				// The length is capped at the samples from the start to the end of the post-trigger
+				// data: in the same example, a start of -1808 gives 0 + 8192 - (-1808) = 10000, the
+				// whole segment. A start past the end leaves no samples.
+				long maxLength = Math.Max(0, acquisitionConfig.TriggerDelay + acquisitionConfig.Depth - applicationData.TransferStartPosition);
 				if (applicationData.TransferLength > maxLength) {
 					Console.Write("\nInvalid Transfer Length was changed from {0} to {1}\n", applicationData.TransferLength, maxLength);
 					applicationData.TransferLength = maxLength;
@@ -209,6 +216,10 @@ namespace BraleTec
 				i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Start);
 				if (0 > i32Result) {
 					Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
+					/* Stop both threads before the system is freed */
+					eventWaits[0].Set();
+					threads[0].Join();
+					threads[1].Join();
 					NorrevelApi.CSFreeSystem(hSystem);
 
 					return;

@@ -24,6 +24,12 @@ class TransferThread {
 	/// </summary>
 	const int NumberOfCapture = 1; /* Modify this if you want to continuously acquire data without the software stoping it */
 
+	/// <summary>
+	/// Samples asked for past the length, so a transfer that starts earlier than asked still holds
+	/// the whole length after its leading samples are skipped.
+	/// </summary>
+	const int ExtraSamples = 64;
+
 	private static int i32Result;
 	private static ManualResetEvent eventAbort;
 	private static ManualResetEvent eventCompleted;
@@ -70,7 +76,7 @@ class TransferThread {
 		transferLength = Length;
 		transferStart = Start;
 		saveFormat = Format;
-		captureCount = NumberOfCapture;
+		captureCount = 1;
 		saveFileName = fileName;
 		systemInfo = paramSystemInfo;
 		acqConfig = acquisitionConfig;
@@ -103,19 +109,19 @@ class TransferThread {
 		try {
 			/* Get buffer for transfer */
 			inParamsTransferData.DataBuffer =
-			VirtualAlloc(System.IntPtr.Zero, (uint)(transferLength * acqConfig.SampleSize), Constants.Commit, Constants.PageReadWrite);
+			VirtualAlloc(System.IntPtr.Zero, (uint)((transferLength + ExtraSamples) * acqConfig.SampleSize), Constants.Commit, Constants.PageReadWrite);
 		} catch (OutOfMemoryException ex) {
 			Console.Write("Allocation error occurred: '{0}'\n", ex);
 			NorrevelApi.CSFreeSystem(hSystem);
 
 			return;
 		}
-		// One buffer sized transferLength * SampleSize bytes is reused for every channel and
-		// capture. With 2-byte samples and a length of 8192, that is 16384 bytes.
+		// One buffer sized (transferLength + ExtraSamples) * SampleSize bytes is reused for every
+		// channel and capture. With 2-byte samples and a length of 8192, that is 16512 bytes.
 		inParamsTransferData.Mode = Convert.ToInt32(AldaRix.Txfer.DataAnalogOnly);
 		inParamsTransferData.Segment = 1;
 		inParamsTransferData.StartAddress = transferStart;
-		inParamsTransferData.Length = transferLength;
+		inParamsTransferData.Length = transferLength + ExtraSamples;
 
 		// VoltBuffer is allocated only for the volts format, and it holds one channel at a time.
 		if (saveFormat == (int)SaveType.Float) {
@@ -123,6 +129,7 @@ class TransferThread {
 		}
 
 		bool aborted = false;
+		bool failed = false;
 		while (true) {
 			/* Wait until the Acquisition Event or the Abort Event is signaled */
 			WaitHandle.WaitAny(handles);
@@ -143,6 +150,7 @@ class TransferThread {
 				i32Result = NorrevelApi.CSTransfer(hSystem, ref inParamsTransferData, out outParamsTransferData);
 				if (0 > i32Result) {
 					Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
+					failed = true;
 					break;
 				}
 
@@ -237,10 +245,12 @@ class TransferThread {
 						break;
 					default:
 						Console.Write("Samplesize not supported\n");
-						Marshal.FreeHGlobal(inParamsTransferData.DataBuffer);
+						eventAbort.Set();
+						VirtualFree(inParamsTransferData.DataBuffer, 0, Constants.MemRelease);
 						return;
 				}
 				if (0 > i32Result) {
+					failed = true;
 					// -32767 marks a file-layer failure, whose text comes from
 					// CsAs_GetLastFileError rather than the driver's error messages.
 					if (-32767 == i32Result) {
@@ -268,9 +278,12 @@ class TransferThread {
 			eventAcquiring.Set();
 		}
 
-		// Completed is left unset on abort, so Main's WaitAny reports which of the two ended the
-		// run.
-		if (!aborted) {
+		// Completed is set only when every channel was transferred and saved; a failure sets
+		// Abort, so Main's WaitAny reports which of the two ended the run.
+		if (failed) {
+			eventAbort.Set();
+		}
+		else if (!aborted) {
 			eventCompleted.Set();
 		}
 		VirtualFree(inParamsTransferData.DataBuffer, 0, Constants.MemRelease);

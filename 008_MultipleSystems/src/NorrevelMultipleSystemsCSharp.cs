@@ -175,9 +175,9 @@ namespace MultipleSystems
                 ApplicationData.TransferStartPosition = canTransfer;
             }
 
-            // Samples available from that earliest start to the end of the post-trigger data; with
-            // the numbers above this is 16384.
-            TransferableLength = (AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth) - canTransfer;
+            // Samples available from the start position to the end of the post-trigger data; with
+            // the numbers above and the earliest start this is 16384, and past the end it is 0.
+            TransferableLength = Math.Max(0, (AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth) - ApplicationData.TransferStartPosition);
             if (ApplicationData.TransferLength > TransferableLength)
             {
                 Console.Write("\nInvalid Transfer Length was changed from {0} to {1}\n", ApplicationData.TransferLength, TransferableLength);

@@ -315,8 +315,8 @@ namespace RendaTor
                 ApplicationData.TransferStartPosition = PreTriggerDepth;
             }
 
-            // Transfer acquisition data of pre-trigger section and post trigger section
-            long i64DataLengthFromTrigger = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - PreTriggerDepth;
+            // Transfer acquisition data from the start position to the end of the post trigger section
+            long i64DataLengthFromTrigger = Math.Max(0, AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - ApplicationData.TransferStartPosition);
             if (ApplicationData.TransferLength > i64DataLengthFromTrigger)
             {
                 Console.Write("\nInvalid Transfer Length was changed from {0} to {1}\n", ApplicationData.TransferLength, i64DataLengthFromTrigger);
