@@ -181,7 +181,7 @@ namespace AldaRix
         public static Int32 CSGetSystemCaps(IntPtr csSystem, Int32 capsId, ref Byte[] buffer, ref Int32 bufferSize)
         {
             UInt32 uint32Value = System.Convert.ToUInt32(bufferSize);
-            int i32Result = NativeMethods.CsGetSystemCaps(csSystem, Convert.ToUInt32(capsId), out buffer, ref uint32Value);
+            int i32Result = NativeMethods.CsGetSystemCaps(csSystem, Convert.ToUInt32(capsId), buffer, ref uint32Value);
             bufferSize = Convert.ToInt32(uint32Value);
             return i32Result;
         }
@@ -363,12 +363,12 @@ namespace AldaRix
         internal static extern Int32 CsGetSystemInfo(IntPtr hSystem, ref SystemInfo pSystemInfo);
 
         /// <summary>
-        /// LPArray on an out array: the marshaller creates the managed array from the returned
-        /// native data.
+        /// LPArray on the caller's array: it is pinned, and the driver writes up to pBufferSize
+        /// bytes straight into it.
         /// </summary>
         [DllImport("CsSSM.dll")]
         internal static extern Int32 CsGetSystemCaps(IntPtr hSystem, UInt32 capsId,
-           [MarshalAs(UnmanagedType.LPArray)] out Byte[] lpBuffer, ref UInt32 pBufferSize);
+           [MarshalAs(UnmanagedType.LPArray), Out] Byte[] lpBuffer, ref UInt32 pBufferSize);
 
         [DllImport("CsSSM.dll")]
         internal static extern Int32 CsGetSystemCaps(IntPtr hSystem, UInt32 capsId, IntPtr pBuffer, ref UInt32 pBufferSize);
