@@ -260,7 +260,7 @@ namespace Acquire
 				// The buffer is sized in bytes as samples times SampleSize, e.g. 1000 + 64 samples
 				// at 2 bytes each gives 2128 bytes. It is freed on every exit path of this method,
 				// so any new early return must free it too.
-				InParams.DataBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(transferLength * (int)AcquisitionConfig.SampleSize);
+				InParams.DataBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal((IntPtr)((long)transferLength * AcquisitionConfig.SampleSize));
 			}
 			catch (OutOfMemoryException e)
 			{

@@ -262,10 +262,10 @@ namespace ComplexTrigger
             // Allocate memory for the transfer
             try
             {
-                // The byte count is samples times SampleSize computed in int, so a very large
-                // sample count can overflow here; the buffer is shared by all channels and freed
+                // The byte count is samples times SampleSize computed in 64 bits, so a very large
+                // sample count cannot overflow here; the buffer is shared by all channels and freed
                 // on every exit path of this method.
-                InParamsTransfer.DataBuffer = Marshal.AllocHGlobal ((int)i32SamplesToTransfer * AcquisitionConfig.SampleSize);
+                InParamsTransfer.DataBuffer = Marshal.AllocHGlobal ((IntPtr)((long)i32SamplesToTransfer * AcquisitionConfig.SampleSize));
             }
             catch (OutOfMemoryException ex)                                 // Allocation failed
             {

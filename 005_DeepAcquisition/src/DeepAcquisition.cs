@@ -308,7 +308,7 @@ namespace DeepAcquisition
                     // One unmanaged buffer per channel is sized for a padded page in bytes and
                     // reused for every page. It is freed on each exit path that leaves after
                     // allocation.
-                    inParams.DataBuffer = Marshal.AllocHGlobal((int)(pageSize + extraData) * AcquisitionConfig.SampleSize);
+                    inParams.DataBuffer = Marshal.AllocHGlobal((IntPtr)((long)(pageSize + extraData) * AcquisitionConfig.SampleSize));
                 }
                 catch (OutOfMemoryException MemEx)
                 {

@@ -209,7 +209,7 @@ namespace MultipleSystems
             {
                 // Byte size is samples times bytes per sample; the same buffer is reused for every
                 // channel and must be freed on every exit path.
-                inparam.DataBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(i32BufferSize * AcquisitionConfig.SampleSize);
+                inparam.DataBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal((IntPtr)((long)i32BufferSize * AcquisitionConfig.SampleSize));
             }
             catch (OutOfMemoryException e)
             {

@@ -337,9 +337,9 @@ namespace RendaTor
             InParams = new InParamsTransferData();
             InParams.Mode = Convert.ToInt32(Txfer.Data32);
 
-            // The buffer is sized in bytes as samples times sample size. It is shared by every
-            // segment and channel, and freed on every exit path from this method.
-            try { InParams.DataBuffer = Marshal.AllocHGlobal(i32TransferLength * AcquisitionConfig.SampleSize); }
+            // The buffer is sized in bytes as samples times sample size, computed in 64 bits. It is
+            // shared by every segment and channel, and freed on every exit path from this method.
+            try { InParams.DataBuffer = Marshal.AllocHGlobal((IntPtr)((long)i32TransferLength * AcquisitionConfig.SampleSize)); }
             catch (OutOfMemoryException err) { Console.Write("\nAllocation error occurred: '{0}'\n", err); return 0; }
 
             // This holds the converted volts for one save at a time, so it is reused across
