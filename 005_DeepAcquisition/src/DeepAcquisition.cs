@@ -247,8 +247,8 @@ namespace DeepAcquisition
                 ApplicationData.TransferStartPosition = minStartAddress;
             }
 
-            // Determine the maximum possible length of the channel.
-            maxTransferLength = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - minStartAddress;
+            // Determine the maximum possible length of the channel from the start address.
+            maxTransferLength = Math.Max(0, AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - ApplicationData.TransferStartPosition);
 
             if (ApplicationData.TransferLength > maxTransferLength)
             {
