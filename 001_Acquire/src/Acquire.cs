@@ -216,8 +216,8 @@ namespace Acquire
 				ApplicationData.TransferStartPosition = validEndAdress;
 			}
 			
-			// Make sure length fall inside Depth + TriggerDelay (Start Address)
-			validTransferLength = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - validEndAdress;
+			// Make sure length fall inside Depth + TriggerDelay, counted from the start address
+			validTransferLength = Math.Max(0, AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - ApplicationData.TransferStartPosition);
 			if (ApplicationData.TransferLength > validTransferLength)
 			{
 				System.Console.Write("\nInvalid Transfer Length was changed from {0} to {1}\n", ApplicationData.TransferLength, validTransferLength);
