@@ -210,8 +210,8 @@ namespace NorrevelAcquireVB
 
                 // The transfer length is capped at the samples between the start position and the
                 // end of the captured window (trigger delay plus depth); e.g. delay 0, depth 8192,
-                // segment size 8192 gives a start of 0 and a cap of 8192.
-                long lAcqEndPos = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - lAcqStartPos;
+                // segment size 8192 gives a start of 0 and a cap of 8192; past the end, a cap of 0.
+                long lAcqEndPos = Math.Max(0, AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AppData.TransferStartPosition);
                 if (AppData.TransferLength > lAcqEndPos)
                     AppData.TransferLength = lAcqEndPos;
 
