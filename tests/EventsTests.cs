@@ -27,15 +27,16 @@ namespace NorrevelTests
             }
         }
 
-        // A channel triggers at Start, before the transfer thread takes its event's handle. The length
-        // is capped at the samples from Start to the end of the data.
+        // A channel triggers at Start, before the transfer thread takes its event's handle, so no
+        // software trigger is needed. The length is capped at the samples from Start to the end of
+        // the data.
         [Fact]
         public void EventsCompletesACaptureTriggeredByAChannel()
         {
             string folder = Programs.NewFolder(("Events.ini", Programs.Board + Programs.Application("Events", 2, "Start=-100\nLength=6144\n")));
             string output = Programs.Run("006_BraleTec", folder);
             Assert.Contains("Invalid Transfer Length was changed from 6144 to 4196", output);
-            Assert.Contains("Recieved TRIGGERED Event", output);
+            Assert.DoesNotContain("Software Trigger Set", output);
             Assert.Contains("Application Completed", output);
             for (int channel = 1; channel <= 2; channel++)
                 Programs.AssertVolts(Path.Combine(folder, "Events_CH" + channel + "_Acq1.dat"), channel);
