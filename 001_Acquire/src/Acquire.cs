@@ -76,7 +76,7 @@ namespace Acquire
 				{
 					// A missing settings file is not fatal; the tool carries on with default
 					// parameters.
-					if (i32Result == (int)NorrevelMisc.CsInvalidFilename)	// unable to find file, problems even with defaults
+					if (i32Result == NorrevelMisc.CsInvalidFilename)	// unable to find file, problems even with defaults
 					{
 						System.Console.Write("\nCannot find " + szIniFile + " - using default application parameters");
 					}
@@ -90,7 +90,7 @@ namespace Acquire
 				else			// valid return code
 				{
 				//	It is possible that the file exists - but there is no data in it to be read.	
-					if (i32Result == (int)NorrevelMisc.CsUsingDefaultAppData)
+					if (i32Result == NorrevelMisc.CsUsingDefaultAppData)
 					{
 						System.Console.Write("\nNo ini entry for application data. Using defaults");
 						//      Note that this is not an error - the application will still work.
@@ -99,10 +99,10 @@ namespace Acquire
 
                 //Setup the acquisition based upon the definition from the INI file
 	            int Mask = 0;
-				i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, (int)SystemInfo.TriggerMachineCount, szIniFile, ref Mask);
+				i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, SystemInfo.TriggerMachineCount, szIniFile, ref Mask);
 				if (i32Result < 0)
 				{
-					if (i32Result == (int)NorrevelMisc.CsInvalidFilename)	// unable to find file, problems even with defaults
+					if (i32Result == NorrevelMisc.CsInvalidFilename)	// unable to find file, problems even with defaults
 					{
 						System.Console.Write("\nCannot find " + szIniFile + " - using default parameters.\n");
 					}
@@ -117,17 +117,17 @@ namespace Acquire
 				{
 				//	It is possible that the file exists - but there is no data in it to be read.	
 				//	Trigger, Acquisition or Channel sections can be missing or have missing items.	
-					if ((i32Result & (int)NorrevelMisc.CsUsingDefaultAcqData) == (int)NorrevelMisc.CsUsingDefaultAcqData)
+					if ((i32Result & NorrevelMisc.CsUsingDefaultAcqData) == NorrevelMisc.CsUsingDefaultAcqData)
 					{
 						System.Console.Write("\nNo ini entry for acquisition. Using defaults.");
 					}
 
-					if ((i32Result & (int)NorrevelMisc.CsUsingDefaultChannelData) == (int)NorrevelMisc.CsUsingDefaultChannelData)
+					if ((i32Result & NorrevelMisc.CsUsingDefaultChannelData) == NorrevelMisc.CsUsingDefaultChannelData)
 					{
 						System.Console.Write("\nNo ini entry for one or more channels. Using defaults for missing items.");
 					}
 
-					if ((i32Result & (int)NorrevelMisc.CsUsingDefaultTriggerData) == (int)NorrevelMisc.CsUsingDefaultTriggerData)
+					if ((i32Result & NorrevelMisc.CsUsingDefaultTriggerData) == NorrevelMisc.CsUsingDefaultTriggerData)
 					{
 						System.Console.Write("\nNo ini entry for one or more triggers. Using defaults for missing items.");
 					}
@@ -163,10 +163,10 @@ namespace Acquire
 				// Wait until the board is ready
 				do
 				{
-					// The status is polled without delay or timeout until it reads 0, so a capture
-					// that never triggers keeps the tool waiting.
+					// The status is polled without delay or timeout until it reads Ready, so a
+					// capture that never triggers keeps the tool waiting.
 					i32Result = NorrevelApi.CSGetStatus(hSystem);
-				} while (i32Result != 0);
+				} while (i32Result != (int)Status.Ready);
 				
 				// Acquisition and NorrevelScope saved ASCII data files completed
 				i32Result = TransferData();
@@ -202,7 +202,7 @@ namespace Acquire
 		static int TransferData()
 		{
 			// Stays 1 unless a save fails; this is the value Main checks for success.
-			int	representNoError = 1;
+			int	noError = 1;
 			int	mod4 = 64;
 			int	length;
 			long	validEndAdress;
@@ -353,8 +353,7 @@ namespace Acquire
 				FileHeaderStruct FileHeader = new FileHeaderStruct();
 				FileHeader.Start = InParams.StartAddress;				// in samples
 				FileHeader.Length = length;								// in samples 
-				// -1 marks the time stamp as not valid.
-				FileHeader.TimeStamp = -1;							    // invalid time
+				FileHeader.TimeStamp = NorrevelMisc.NoTimeStampValue;	// invalid time
 
 				FileHeader.SampleRate = AcquisitionConfig.SampleRate;			// in Hz
 				FileHeader.SampleSize = AcquisitionConfig.SampleSize;			// in bytes
@@ -373,14 +372,14 @@ namespace Acquire
 					case 1:
 						byte[] pi8Buffer = new byte[length];
 						// Move 8 bit sample data into intermediate buffer.
-                        System.Runtime.InteropServices.Marshal.Copy((IntPtr)((long)(InParams.DataBuffer) + (delta * (int)AcquisitionConfig.SampleSize)), pi8Buffer, 0, length);
+                        System.Runtime.InteropServices.Marshal.Copy((IntPtr)((long)(InParams.DataBuffer) + (delta * AcquisitionConfig.SampleSize)), pi8Buffer, 0, length);
 
-                        // Format 2 converts to calibrated volts before saving; any other format
-                        // saves the raw counts unchanged.
-                        if (ApplicationData.SaveFormat == 2)
+                        // The volts format converts to calibrated volts before saving; any other
+                        // format saves the raw counts unchanged.
+                        if (ApplicationData.SaveFormat == (int)SaveType.Float)
                         {
                            NorrevelMisc.CsAs_ConvertToVolts(length, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, (pi8Buffer), PointBuffer); 
-						 	i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, PointBuffer, 2, ref FileHeader);
+						 	i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, PointBuffer, (int)SaveType.Float, ref FileHeader);
 						}
 						else
 						{
@@ -391,11 +390,11 @@ namespace Acquire
 					case 2:
 						short[] pi16Buffer = new short[length];
 						// Move 16 bit sample data into intermediate buffer.
-                        System.Runtime.InteropServices.Marshal.Copy((IntPtr)((long)(InParams.DataBuffer) + (delta * (int)AcquisitionConfig.SampleSize)), pi16Buffer, 0, length);
-						if (ApplicationData.SaveFormat == 2)
+                        System.Runtime.InteropServices.Marshal.Copy((IntPtr)((long)(InParams.DataBuffer) + (delta * AcquisitionConfig.SampleSize)), pi16Buffer, 0, length);
+						if (ApplicationData.SaveFormat == (int)SaveType.Float)
 						{ 
 							NorrevelMisc.CsAs_ConvertToVolts(length, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, (pi16Buffer), PointBuffer); 
-							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, PointBuffer, 2, ref FileHeader);
+							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, PointBuffer, (int)SaveType.Float, ref FileHeader);
 						}
 						else
 						{
@@ -406,11 +405,11 @@ namespace Acquire
 					case 4:
 						int[] pi32Buffer = new int[length];
 						// Move 32 bit sample data into intermediate buffer.
-                        System.Runtime.InteropServices.Marshal.Copy((IntPtr)((long)(InParams.DataBuffer) + (delta * (int)AcquisitionConfig.SampleSize)), pi32Buffer, 0, length);
-						if (ApplicationData.SaveFormat == 2)
+                        System.Runtime.InteropServices.Marshal.Copy((IntPtr)((long)(InParams.DataBuffer) + (delta * AcquisitionConfig.SampleSize)), pi32Buffer, 0, length);
+						if (ApplicationData.SaveFormat == (int)SaveType.Float)
 						{
 							NorrevelMisc.CsAs_ConvertToVolts(length, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, (pi32Buffer), PointBuffer); 
-							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, PointBuffer, 2, ref FileHeader);
+							i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, PointBuffer, (int)SaveType.Float, ref FileHeader);
 						}
 						else
 						{
@@ -430,10 +429,10 @@ namespace Acquire
 				// remaining channels.
 				if (i32Result < 0)
 				{
-					representNoError = 0;
+					noError = 0;
 					// This code means a file-level failure, whose text comes from the last file
 					// error rather than the generic error message.
-					if (i32Result == (int)NorrevelMisc.CsMiscError)
+					if (i32Result == NorrevelMisc.CsMiscError)
 					{
 						System.Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
 					}
@@ -445,7 +444,7 @@ namespace Acquire
 			}				// end of for-loop
 			
 			System.Runtime.InteropServices.Marshal.FreeHGlobal(InParams.DataBuffer);
-			return representNoError;
+			return noError;
 		}				// end of TransferData
 	}					// end of class Acquire
 }						// end of namespace
