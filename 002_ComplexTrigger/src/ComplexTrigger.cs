@@ -61,13 +61,13 @@ namespace ComplexTrigger
                 ApplicationData = new ApplicationData();
 
                 // Load the application data from the INI
-                i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, 4, ref ApplicationData);   
+                i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int)IniData.Application, ref ApplicationData);   
                 // A missing INI file is not fatal; the defaults already in ApplicationData are
                 // kept and the run continues.
                 if (i32Result < 0)
                 {
                     // Entry does not exist in INI, so use defaults for application parameters
-                    if (i32Result == (int)NorrevelMisc.CsInvalidFilename)                        
+                    if (i32Result == NorrevelMisc.CsInvalidFilename)                        
                     {
                         System.Console.Write("\nCannot find " + szIniFile + " - using default application parameters");
                     }
@@ -79,7 +79,7 @@ namespace ComplexTrigger
                         return;
                     }
                 }                                                                    
-                else if (i32Result == (int)NorrevelMisc.CsUsingDefaultAppData)                 
+                else if (i32Result == NorrevelMisc.CsUsingDefaultAppData)                 
                 {
                     // There is no application data in the INI file, so default values are used for application parameters
                     System.Console.Write("\nNo ini entry for application data. Using defaults");
@@ -88,13 +88,13 @@ namespace ComplexTrigger
                 /********************************************************************
                     Fill CSSystemcon structure with the desired acquisition parameters
                 *********************************************************************/
-                int i32ChannelIndexIncrement = 0;
+                int i32Mode = 0;
                 // Configure the CompuScope system using the CS_MISC_CONFIG structure
-                i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, SystemInfo.TriggerMachineCount, szIniFile, ref i32ChannelIndexIncrement);
+                i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, SystemInfo.TriggerMachineCount, szIniFile, ref i32Mode);
                 if (i32Result < 0)
                 {
                     // Configuration file was not found
-                    if (i32Result == (int)NorrevelMisc.CsInvalidFilename)                      
+                    if (i32Result == NorrevelMisc.CsInvalidFilename)                      
                     {
                         System.Console.Write("\nCannot find " + szIniFile + " - using default parameters.\n");
                     }
@@ -109,26 +109,26 @@ namespace ComplexTrigger
 
                 // The configure result is a bit mask, so several missing entries can be reported
                 // together and each flag is tested on its own.
-                if (((int)NorrevelMisc.CsUsingDefaultAcqData & i32Result) == (int)NorrevelMisc.CsUsingDefaultAcqData)                
+                if ((NorrevelMisc.CsUsingDefaultAcqData & i32Result) == NorrevelMisc.CsUsingDefaultAcqData)                
                 {
                     // Entry does not exist in INI, so use default acquisition parameters
                     System.Console.Write("\nNo ini entry for acquisition. Using defaults.");
                 }
 
-                if (((int)NorrevelMisc.CsUsingDefaultChannelData & i32Result) == (int)NorrevelMisc.CsUsingDefaultChannelData)                              
+                if ((NorrevelMisc.CsUsingDefaultChannelData & i32Result) == NorrevelMisc.CsUsingDefaultChannelData)                              
                 {   
                     // Entry does not exist in INI, so use default
                     System.Console.Write("\nNo ini entry for one or more channels. Using defaults for missing items.");
                 }
 
-                if (((int)NorrevelMisc.CsUsingDefaultTriggerData & i32Result) == (int)NorrevelMisc.CsUsingDefaultTriggerData)                                            
+                if ((NorrevelMisc.CsUsingDefaultTriggerData & i32Result) == NorrevelMisc.CsUsingDefaultTriggerData)                                            
                 {
                     // Entry does not exist in INI, so use default
                     System.Console.Write("\nNo ini entry for one or more triggers. Using defaults for missing items.");
                 }
 
                 // Commit the configuration to the system
-                i32Result = NorrevelApi.CSDo(hSystem, 1);
+                i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Commit);
                 if (i32Result < 0)
                 {
                     System.Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
@@ -141,10 +141,10 @@ namespace ComplexTrigger
                 AcquisitionConfig.Size = Marshal.SizeOf(AcquisitionConfig);
                 // The values read back are the ones the driver committed, which may differ from
                 // the INI requests; the transfer checks rely on them.
-                NorrevelApi.CSGet(hSystem, 6, 2, ref AcquisitionConfig);
+                NorrevelApi.CSGet(hSystem, (int)GetSet.Acquisition, (int)GetSetConf.AcquisitionConfiguration, ref AcquisitionConfig);
 
                 // Do the Acquisition
-                i32Result = NorrevelApi.CSDo(hSystem, 2);
+                i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Start);
                 if (i32Result < 0)
                 {
                     System.Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
@@ -152,13 +152,13 @@ namespace ComplexTrigger
                     return;
                 }
 
-                // Polls until the status is 0, taken as the end of the acquisition; there is no
+                // Polls until the status is Ready, taken as the end of the acquisition; there is no
                 // timeout, so a trigger that never fires keeps this loop running.
                 do
                 {
                     i32Result = NorrevelApi.CSGetStatus(hSystem);   
                 }
-                while (i32Result != 0);
+                while (i32Result != (int)Status.Ready);
 
                 i32Result = TransferData();
 
@@ -235,10 +235,10 @@ namespace ComplexTrigger
             // address.  Will deal with the discrepency later
             unchecked
             {
-                // Cast on long to check for 32bit overflow
-                if ((ApplicationData.TransferLength + (long)EXTRA_SAMPLES_TO_TRANSFER) > (int)0x7fffffff)
+                // Summed in 64 bits to check for 32bit overflow
+                if ((ApplicationData.TransferLength + EXTRA_SAMPLES_TO_TRANSFER) > int.MaxValue)
                 {
-                    i32SamplesToTransfer = 0x7fffffff;
+                    i32SamplesToTransfer = int.MaxValue;
                 }
                 else
                 {
@@ -257,7 +257,7 @@ namespace ComplexTrigger
             InParamsTransfer.Mode = Convert.ToInt32(Txfer.Default);      
             InParamsTransfer.Segment = 1;                               // Segment Number
             InParamsTransfer.StartAddress = ApplicationData.TransferStartPosition;
-            InParamsTransfer.Length = (int)i32SamplesToTransfer;        // Transfer Length
+            InParamsTransfer.Length = i32SamplesToTransfer;        // Transfer Length
 
             // Allocate memory for the transfer
             try
@@ -270,7 +270,7 @@ namespace ComplexTrigger
             catch (OutOfMemoryException ex)                                 // Allocation failed
             {
                 System.Console.Write("\nAllocation error occurred: '{0}'\n", ex);
-                returnCode = returnCode * 0;
+                returnCode = 0;
                 return returnCode;
             }
 
@@ -289,7 +289,7 @@ namespace ComplexTrigger
                 {
                     // Convert.ToSByte throws for channel numbers above 127; such an exception
                     // reaches the catch in Main.
-                    InParamsTransfer.Channel = (short)Convert.ToSByte(index);
+                    InParamsTransfer.Channel = Convert.ToSByte(index);
                     string szFilename = string.Format ("{0}_CH{1}.dat", ApplicationData.SaveFileName, index);
                     // Transfer the data
                     i32Result = NorrevelApi.CSTransfer(hSystem, ref InParamsTransfer, out OutParamsTransfer);
@@ -306,7 +306,7 @@ namespace ComplexTrigger
                     // The channel settings are read after the transfer, per channel, because the
                     // input range and DC offset differ between channels and go into the file
                     // header and volts conversion.
-                    i32Result = NorrevelApi.CSGet(hSystem, 4, 2, ref ChannelConfig);
+                    i32Result = NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, (int)GetSetConf.AcquisitionConfiguration, ref ChannelConfig);
 
                     // Compensate for start mismatches
                     i64StartOffset = InParamsTransfer.StartAddress - OutParamsTransfer.ActualStart;
@@ -344,8 +344,8 @@ namespace ComplexTrigger
                     // Fill FileHeader struct            
                     FileHeader.Start = InParamsTransfer.StartAddress;
                     FileHeader.Length = i32SamplesToSave;
-                    FileHeader.SampleRate = (long)AcquisitionConfig.SampleRate;
-                    FileHeader.TimeStamp = -1.0;
+                    FileHeader.SampleRate = AcquisitionConfig.SampleRate;
+                    FileHeader.TimeStamp = NorrevelMisc.NoTimeStampValue;
                     FileHeader.SampleSize = AcquisitionConfig.SampleSize;
                     FileHeader.SampleBits = AcquisitionConfig.SampleBits;
                     FileHeader.SampleOffset = AcquisitionConfig.SampleOffset;
@@ -357,16 +357,15 @@ namespace ComplexTrigger
                     FileHeader.SegmentCount = ((int)SaveType.Sig == ApplicationData.SaveFormat) ? 1 : ApplicationData.TransferSegmentCount;
                     FileHeader.SegmentNumber = ((int)SaveType.Sig == ApplicationData.SaveFormat) ? 1 : InParamsTransfer.Segment;
                     FileHeader.AverageCount = 0;
-                    int sampleSize = AcquisitionConfig.SampleSize;
                     // Only 1, 2 and 4 byte samples are handled; any other size frees the buffer
                     // and ends the transfer with 0.
-                    switch (sampleSize)
+                    switch (AcquisitionConfig.SampleSize)
                     {
                         case 1:
                         {
                             byte[] pi8Buffer = new byte[i32SamplesToSave];
                             //  Copy data from InParamsTransfer.DataBuffer (unmanaged memory) to szBuffer (managed memory)
-                            Marshal.Copy (new System.IntPtr(((System.IntPtr)InParamsTransfer.DataBuffer).ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi8Buffer, 0, i32SamplesToSave);
+                            Marshal.Copy (new System.IntPtr(InParamsTransfer.DataBuffer.ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi8Buffer, 0, i32SamplesToSave);
                                                     
                             if ((int)SaveType.Float == ApplicationData.SaveFormat)
                             {
@@ -393,8 +392,8 @@ namespace ComplexTrigger
                         {
                             short[]  pi16Buffer = new short[i32SamplesToSave];
                             //  Copy data from InParamsTransfer.DataBuffer (unmanaged memory) to szBuffer (managed memory)
-                            Marshal.Copy (new System.IntPtr(((System.IntPtr)InParamsTransfer.DataBuffer).ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi16Buffer, 0, i32SamplesToSave);
-                            if ((int)SaveType.Float == (int)ApplicationData.SaveFormat)
+                            Marshal.Copy (new System.IntPtr(InParamsTransfer.DataBuffer.ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi16Buffer, 0, i32SamplesToSave);
+                            if ((int)SaveType.Float == ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
                                     i32SamplesToSave,
@@ -419,7 +418,7 @@ namespace ComplexTrigger
                         {
                             int[]  pi32Buffer = new Int32[i32SamplesToSave];
                             //  Copy data from InParamsTransfer.DataBuffer (unmanaged memory) to szBuffer (managed memory)
-                            Marshal.Copy (new System.IntPtr(((System.IntPtr)InParamsTransfer.DataBuffer).ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi32Buffer, 0, i32SamplesToSave);
+                            Marshal.Copy (new System.IntPtr(InParamsTransfer.DataBuffer.ToInt64() + (i64StartOffset * AcquisitionConfig.SampleSize)), pi32Buffer, 0, i32SamplesToSave);
                             if ((int)SaveType.Float == ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
@@ -453,10 +452,10 @@ namespace ComplexTrigger
                     // channels are still written.
                     if (i32Result < 0)
                     {
-                        // Multiplying by zero sets the result to 0, which Main treats as no
-                        // completed acquisition and prints no completion message.
-                        returnCode = returnCode * 0;
-                        if ((int)NorrevelMisc.CsMiscError == i32Result)
+                        // A result of 0 is what Main treats as no completed acquisition, so it
+                        // prints no completion message.
+                        returnCode = 0;
+                        if (NorrevelMisc.CsMiscError == i32Result)
                         {
                             System.Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
                         }
