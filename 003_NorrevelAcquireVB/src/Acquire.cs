@@ -14,7 +14,7 @@ namespace NorrevelAcquireVB
         const int CS_FILE_NOT_FOUND = -15;
         const int CS_FILE_ACCESS_ERROR = -32767;
         const int APP_DATA_CONFIG = 4;
-        const short ACTION_CALIBRATE = 1;
+        const short ACTION_COMMIT = 1;
         const short ACTION_START = 2;
         const int CS_CURRENT_CONFIGURATION = 1;
         const int CS_CHANNEL = 4;
@@ -88,9 +88,9 @@ namespace NorrevelAcquireVB
             }
             else
             {
-				// A non-negative result of 0x0010 means the file exists but holds no application
-				// data section.
-				if(0x0010 == Result)
+				// A non-negative result of CsUsingDefaultAppData means the file exists but holds
+				// no application data section.
+				if(NorrevelMisc.CsUsingDefaultAppData == Result)
 					Console.WriteLine("No ini entry found for application data - using defaults");
             }
             // Applies the acquisition, channel and trigger settings for every channel from the ini
@@ -112,23 +112,23 @@ namespace NorrevelAcquireVB
             }
             
             
-            // On success the result is a bit mask: 0x0002 acquisition, 0x0004 channel and 0x0008
-            // trigger entries missing, each filled with defaults.
-            if((Result & 0x0002) == 0x0002)	// the CsAs_ConfigureSystem function returns a integer.
+            // On success the result is a bit mask of the acquisition, channel and trigger entries
+            // missing, each filled with defaults.
+            if((Result & NorrevelMisc.CsUsingDefaultAcqData) == NorrevelMisc.CsUsingDefaultAcqData)	// the CsAs_ConfigureSystem function returns a integer.
             {								// Each bit informatin is explained in the API 
                 Console.WriteLine("No ini entry for acquisition. Using defaults.");
             }
-            if((Result & 0x0004) == 0x0004)
+            if((Result & NorrevelMisc.CsUsingDefaultChannelData) == NorrevelMisc.CsUsingDefaultChannelData)
             {
                 Console.WriteLine("No ini entry for one or more channels. Using defaults for missing items.");
             }
-            if((Result & 0x0008) == 0x0008)
+            if((Result & NorrevelMisc.CsUsingDefaultTriggerData) == NorrevelMisc.CsUsingDefaultTriggerData)
             {
                 Console.WriteLine("No ini entry for one or more triggers. Using defaults for missing items.");
             }
 
-            // calibart the system
-            Result = NorrevelApi.CSDo(hSystem, ACTION_CALIBRATE);
+            // commit the configuration to the system
+            Result = NorrevelApi.CSDo(hSystem, ACTION_COMMIT);
             if( Result < 0 )
             {
                 Console.WriteLine(NorrevelMisc.GetErrorMessage(Result));
@@ -148,7 +148,7 @@ namespace NorrevelAcquireVB
             }
 
             //  wait until acquisition is completed.
-            while( 0 != Result )
+            while( (int)Status.Ready != Result )
                 Result = NorrevelApi.CSGetStatus(hSystem);
 
             // The byte width of one sample from the system info sizes the transfer buffer.
@@ -228,14 +228,13 @@ namespace NorrevelAcquireVB
                     nPointsToRead = (int)(AppData.TransferLength + HeaderSize);
                 }
 
-                InParams.Mode = 0;
+                InParams.Mode = Convert.ToInt32(Txfer.Default);
                 InParams.Segment = 1;
-                InParams.Length = (long)nPointsToRead;
+                InParams.Length = nPointsToRead;
                 InParams.StartAddress = AppData.TransferStartPosition;
                 // The buffer size is samples times bytes per sample, computed in 64 bits; e.g.
                 // 8256 points of 2-byte samples need 16512 bytes.
-                IntPtr unam = (IntPtr)(nPointsToRead * Convert.ToInt64(SampleSize));
-                ptrMemBuffer = Marshal.AllocHGlobal(unam);
+                ptrMemBuffer = Marshal.AllocHGlobal((IntPtr)(nPointsToRead * Convert.ToInt64(SampleSize)));
                 InParams.DataBuffer = ptrMemBuffer;
 
                 int nChannelIncrement = NorrevelMisc.CsAs_CalculateChannelIndexIncrement(ref AcquisitionConfig, ref SystemInfo);
@@ -288,18 +287,18 @@ namespace NorrevelAcquireVB
                     // The usable length shrinks by the skipped samples, so the copy never reads
                     // past what the driver returned.
                     OutParams.ActualLength -= startOffset;
-                    int szt;
+                    int nPointsToSave;
 
                     // Calculate size of transferred data
                     if (AppData.TransferLength > OutParams.ActualLength)
-                        szt = (int)OutParams.ActualLength;
+                        nPointsToSave = (int)OutParams.ActualLength;
                     else
-                        szt = (int)AppData.TransferLength;
+                        nPointsToSave = (int)AppData.TransferLength;
 
                     // Built-in file header for Norrevel raw file(.sig)
                     FileHeader.Start = InParams.StartAddress;
-                    FileHeader.Length = szt;
-                    FileHeader.TimeStamp = -1;
+                    FileHeader.Length = nPointsToSave;
+                    FileHeader.TimeStamp = NorrevelMisc.NoTimeStampValue;
                     FileHeader.SampleRate = AcquisitionConfig.SampleRate;
                     FileHeader.SampleSize = AcquisitionConfig.SampleSize;
                     FileHeader.SampleBits = AcquisitionConfig.SampleBits;
@@ -324,42 +323,42 @@ namespace NorrevelAcquireVB
                     // The volt array is only allocated when saving as volts; otherwise it stays
                     // the empty array from the start.
                     if (SAVE_AS_FORMAT_VOLT == AppData.SaveFormat)
-                        pfVoltData = new float[szt + 1];
+                        pfVoltData = new float[nPointsToSave + 1];
 
                     // The element type of the managed array must match the sample width in bytes,
                     // since Marshal.Copy copies whole elements of that type.
                     switch (Convert.ToInt16(SystemInfo.SampleSize))
                     {
                         case 1:
-                            pbtData = new Byte[szt + 1];
+                            pbtData = new Byte[nPointsToSave + 1];
                             // The source address is the buffer start plus the skipped samples
                             // times the byte width of one sample.
-                            Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)), pbtData, 0, szt);
+                            Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)), pbtData, 0, nPointsToSave);
                             if (SAVE_AS_FORMAT_VOLT == AppData.SaveFormat)
                             {
-                                NorrevelMisc.CsAs_ConvertToVolts(szt, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, pbtData, pfVoltData);
+                                NorrevelMisc.CsAs_ConvertToVolts(nPointsToSave, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, pbtData, pfVoltData);
                                 Result = NorrevelMisc.CsAs_SaveFile(szFileName, pfVoltData, SAVE_AS_FORMAT_VOLT, ref FileHeader);
                             }
                             else
                                 Result = NorrevelMisc.CsAs_SaveFile(szFileName, pbtData, AppData.SaveFormat, ref FileHeader);
                             break;
                         case 2:
-                            pi16Data = new Int16[szt + 1];
-                            Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)), pi16Data, 0, szt);
+                            pi16Data = new Int16[nPointsToSave + 1];
+                            Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)), pi16Data, 0, nPointsToSave);
                             if (SAVE_AS_FORMAT_VOLT == AppData.SaveFormat)
                             {
-                                NorrevelMisc.CsAs_ConvertToVolts(szt, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, pi16Data, pfVoltData);
+                                NorrevelMisc.CsAs_ConvertToVolts(nPointsToSave, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, pi16Data, pfVoltData);
                                 Result = NorrevelMisc.CsAs_SaveFile(szFileName, pfVoltData, SAVE_AS_FORMAT_VOLT, ref FileHeader);
                             }
                             else
                                 Result = NorrevelMisc.CsAs_SaveFile(szFileName, pi16Data, AppData.SaveFormat, ref FileHeader);
                             break;
                         case 4:
-                            pi32Data = new Int32[szt + 1];
-                            Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)), pi32Data, 0, szt);
+                            pi32Data = new Int32[nPointsToSave + 1];
+                            Marshal.Copy(new IntPtr(InParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)), pi32Data, 0, nPointsToSave);
                             if (SAVE_AS_FORMAT_VOLT == AppData.SaveFormat)
                             {
-                                NorrevelMisc.CsAs_ConvertToVolts(szt, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, pi32Data, pfVoltData);
+                                NorrevelMisc.CsAs_ConvertToVolts(nPointsToSave, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, pi32Data, pfVoltData);
                                 Result = NorrevelMisc.CsAs_SaveFile(szFileName, pfVoltData, SAVE_AS_FORMAT_VOLT, ref FileHeader);
                             }
                             else
