@@ -92,8 +92,8 @@ namespace RendaTor
             //all the parameters in the [System] section of ini file . If the CsAs_ConfigureSystem function is
             //successfully executed, the CompuScope is ready for data acquisition. CsAs_ConfigureSystem
             //combines all the necessary configuration functions in one top level routine.
-            int i32InvalidParamIndication = 0;
-            i32Result = AldaRix.NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, 1, szIniFile, ref i32InvalidParamIndication);
+            int i32Mode = 0;
+            i32Result = AldaRix.NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, 1, szIniFile, ref i32Mode);
             if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
             {
                 if (AldaRix.NorrevelMisc.CsInvalidFilename == i32Result)
@@ -108,20 +108,20 @@ namespace RendaTor
 
             // These bits are warning flags in a successful result. Each one marks a separate ini
             // section that fell back to its defaults.
-            if ((2 & i32Result) == 2)
+            if ((AldaRix.NorrevelMisc.CsUsingDefaultAcqData & i32Result) == AldaRix.NorrevelMisc.CsUsingDefaultAcqData)
                 Console.Write("\nNo ini entry for acquisition. Using defaults.");
-            if ((4 & i32Result) == 4)
+            if ((AldaRix.NorrevelMisc.CsUsingDefaultChannelData & i32Result) == AldaRix.NorrevelMisc.CsUsingDefaultChannelData)
                 Console.Write("\nNo ini entry for one or more channels. Using defaults for missing items.");
-            if ((8 & i32Result) == 8)
+            if ((AldaRix.NorrevelMisc.CsUsingDefaultTriggerData & i32Result) == AldaRix.NorrevelMisc.CsUsingDefaultTriggerData)
                 Console.Write("\nNo ini entry for one or more triggers. Using defaults for missing items.");
 
             //Load Multiple Record averging parameters
             i32Result = GetNumberOfAverages(ref NumOfAverages);
-            // These are local codes from GetNumberOfAverages, not driver codes. 16 means the
-            // section is missing and 32 means the file is missing.
-            if ((i32Result == 16))
+            // GetNumberOfAverages reports a missing section as CsUsingDefaultAppData and a missing
+            // file as CsUsingDefaults.
+            if (AldaRix.NorrevelMisc.CsUsingDefaultAppData == i32Result)
                 Console.Write("\nNo ini entry for application data in {0}. Using defaults.", szIniFile);
-            else if ((i32Result == 32))
+            else if (AldaRix.NorrevelMisc.CsUsingDefaults == i32Result)
                 Console.Write("\nCannot find or read {0}. Using defaults.", szIniFile);
 
             //Configure Multi record Averaging Mode and number of averages
@@ -166,7 +166,7 @@ namespace RendaTor
             //Wait for the acquisition to be complete
             do
                 i32Result = NorrevelApi.CSGetStatus(hSystem);
-            while (0 != i32Result);
+            while ((int)AldaRix.Status.Ready != i32Result);
 
 
             // Transfer the waveform data to files
@@ -193,12 +193,12 @@ namespace RendaTor
 
             //Do we even have an INI File?
             IniFile cIniFile = new IniFile(szIniFile);
-            // A missing file returns 32 and a missing section returns 16. In both cases
-            // NumOfAverages keeps its default.
+            // A missing file returns CsUsingDefaults and a missing section returns
+            // CsUsingDefaultAppData. In both cases NumOfAverages keeps its default.
             if (!File.Exists(szIniFile))
-                i32Status = 32;
+                i32Status = AldaRix.NorrevelMisc.CsUsingDefaults;
             else if (cIniFile.IniDoesSectionExist(MulrecAverageIniSection) == 0)
-                i32Status = 16;
+                i32Status = AldaRix.NorrevelMisc.CsUsingDefaultAppData;
             else
             {
                 // The key is read as "NumOfAverage", without an s. If the section exists but the
@@ -294,7 +294,7 @@ namespace RendaTor
         /// <returns>1 if all files were saved. If an error occurred return 0 or the error code</returns> 
         private static int  TransferData()
         {
-            int NumOfChannels = 1;
+            int i32TransferResult = 1;
             int i32MinBufferSize = 64;
 
 
@@ -344,7 +344,7 @@ namespace RendaTor
 
             // This holds the converted volts for one save at a time, so it is reused across
             // channels and segments.
-            float[] fTransferBuffer = new float[i32TransferLength]; ;
+            float[] fTransferBuffer = new float[i32TransferLength];
 
             // Channel Index
             int ChannelIndexStepSize = AldaRix.NorrevelMisc.CsAs_CalculateChannelIndexIncrement(ref AcquisitionConfig, ref SystemInfo);
@@ -399,7 +399,7 @@ namespace RendaTor
                     i32Result = NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, (int)GetSetConf.AcquisitionConfiguration, ref ChannelConfig);
 
                     // Find the offset that CompuScope actually transferred
-                    i64BufferOffset = ((InParams.StartAddress - OutParams.ActualStart));
+                    i64BufferOffset = InParams.StartAddress - OutParams.ActualStart;
 
                     // stop (i64BufferOffset) from becoming a negative number (although its unlikely to if
                     // we've built the buffer with padding)
@@ -423,7 +423,7 @@ namespace RendaTor
                     uFileLayout.Start = InParams.StartAddress;
                     uFileLayout.Length = i32SaveLength;
                     uFileLayout.SampleRate = AcquisitionConfig.SampleRate;
-                    uFileLayout.TimeStamp = -1;
+                    uFileLayout.TimeStamp = AldaRix.NorrevelMisc.NoTimeStampValue;
                     uFileLayout.SampleSize = AcquisitionConfig.SampleSize;
                     uFileLayout.SampleBits = AcquisitionConfig.SampleBits;
                     uFileLayout.SampleOffset = AcquisitionConfig.SampleOffset;
@@ -502,7 +502,7 @@ namespace RendaTor
                     // return 0 instead of 1 once every channel and segment has been tried.
                     if (AldaRix.NorrevelMisc.NorrevelFailed(i32Result))
                     {
-                        NumOfChannels = 0;
+                        i32TransferResult = 0;
                         if (AldaRix.NorrevelMisc.CsMiscError == i32Result)
                             Console.Write("\nFile Error: " + AldaRix.NorrevelMisc.CsAs_GetLastFileError());
                         else
@@ -511,7 +511,7 @@ namespace RendaTor
                 }
             }
             Marshal.FreeHGlobal(InParams.DataBuffer);
-            return NumOfChannels;
+            return i32TransferResult;
         }
         #endregion
     }
