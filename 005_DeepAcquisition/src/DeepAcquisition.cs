@@ -107,14 +107,14 @@ namespace DeepAcquisition
 				/* make sure the call to CsAs_ConfigureSystem specifies the correct number of channels
                  */
 
-                int chassisType = 0;
+                int mode = 0;
 
                 i32Result = AldaRix.NorrevelMisc.CsAs_ConfigureSystem(
                     hSystem,
                     SystemInfo.ChannelCount,
                     CS_TRIGGER_SOURCES,
                     szIniFile,
-                    ref chassisType);
+                    ref mode);
                 if (0 > i32Result)
                 {
                     // A missing ini file is not fatal here, so the driver's default configuration
@@ -236,7 +236,7 @@ namespace DeepAcquisition
 
             // Handles extraData overlap issue
             int extraData = 32;
-            VoltsBuffer = new float[(int)pageSize + extraData];
+            VoltsBuffer = new float[pageSize + extraData];
 
             // Determine the earliest valid start address.
             minStartAddress = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AcquisitionConfig.SegmentSize;
@@ -277,7 +277,7 @@ namespace DeepAcquisition
 
             // Determine the channel index increment based on the number of channels
             // interleaved in memory
-            Int32 channelCountIndex = NorrevelMisc.CsAs_CalculateChannelIndexIncrement(ref AcquisitionConfig, ref SystemInfo);
+            Int32 channelIndexIncrement = NorrevelMisc.CsAs_CalculateChannelIndexIncrement(ref AcquisitionConfig, ref SystemInfo);
 
             // Specify a pageNumber variable to be inserted into a filename
             Int32 pageNumber;
@@ -285,7 +285,7 @@ namespace DeepAcquisition
             bool successfulSaveFile = true;
             int channelIndex;
             // Channel indexes are 1-based and run up to ChannelCount inclusive.
-            for (channelIndex = 1; channelIndex <= SystemInfo.ChannelCount; channelIndex += channelCountIndex)
+            for (channelIndex = 1; channelIndex <= SystemInfo.ChannelCount; channelIndex += channelIndexIncrement)
             {
                 // Each channel restarts at the same clamped start position, because the page loop
                 // advances StartAddress.
@@ -321,15 +321,15 @@ namespace DeepAcquisition
 
                 while (transferLength > 0)
                 {
-                    long startValue = 0, extraTransferLength = 0;
+                    long savedLength = 0, startOffset = 0;
 
                     if (transferLength >= pageSize)
                     {
-                        inParams.Length = (uint)pageSize;
+                        inParams.Length = pageSize;
                     }
                     else
                     {
-                        inParams.Length = (uint)transferLength;
+                        inParams.Length = transferLength;
                     }
 
                     // Every request asks for extraData samples beyond the page, so a shifted
@@ -366,29 +366,29 @@ namespace DeepAcquisition
                     }
 
 
-                    // Bytes kept for this page: the returned length, capped at one page, because
+                    // Samples kept for this page: the returned length, capped at one page, because
                     // the transfer asks for the page plus extraData extra samples. With PageSize
-                    // 4096 and a full return, startValue is 4096.
-                    startValue = (outParams.ActualLength < ApplicationData.PageSize) ? outParams.ActualLength : ApplicationData.PageSize;
+                    // 4096 and a full return, savedLength is 4096.
+                    savedLength = (outParams.ActualLength < ApplicationData.PageSize) ? outParams.ActualLength : ApplicationData.PageSize;
                     // The driver may begin the transfer earlier than the requested address. The
                     // gap between the two is the number of leading samples to skip in the buffer.
                     // Example: a requested start of 1000 and an actual start of 992 give a skip of
                     // 8.
-                    extraTransferLength = inParams.StartAddress - outParams.ActualStart;
+                    startOffset = inParams.StartAddress - outParams.ActualStart;
                     // A negative gap means the driver started later than requested. Nothing is
                     // skipped, and the header start moves to where the data really begins.
-                    if (extraTransferLength < 0)
+                    if (startOffset < 0)
                     {
-                        extraTransferLength = 0;
+                        startOffset = 0;
                         inParams.StartAddress = outParams.ActualStart;
                     }
 
                     // This applies only to a short final page. There the skipped leading samples
                     // are not valid page data, so they come off the count. A full page keeps
                     // pageSize samples, because the extraData padding already covers the skip.
-                    if (startValue < ApplicationData.PageSize)
+                    if (savedLength < ApplicationData.PageSize)
                     {
-                        startValue -= extraTransferLength;
+                        savedLength -= startOffset;
                     }
 
                     // Generate the name of the file to save
@@ -414,10 +414,10 @@ namespace DeepAcquisition
                     // input range (from channel config), DC offset (from channel config), segment
                     // count, segment number and average count.
                     FileHeader.Start = inParams.StartAddress;
-                    FileHeader.Length = startValue;
+                    FileHeader.Length = savedLength;
                     FileHeader.SampleRate = AcquisitionConfig.SampleRate;
-                    // A value of -1 is written as the header timestamp.
-                    FileHeader.TimeStamp = -1.0;
+                    // No time stamp is written to the header.
+                    FileHeader.TimeStamp = NorrevelMisc.NoTimeStampValue;
                     FileHeader.SampleSize = AcquisitionConfig.SampleSize;
                     FileHeader.SampleBits = AcquisitionConfig.SampleBits;
                     FileHeader.SampleOffset = AcquisitionConfig.SampleOffset;
@@ -438,21 +438,21 @@ namespace DeepAcquisition
                         // If the data is 8-bit or less.
                         case 1:
                             // Create a byte buffer with by-passed start length
-                            byte[] ByteBuffer = new byte[startValue];
+                            byte[] ByteBuffer = new byte[savedLength];
 
                             // Copy the raw data from the acquisition buffer starting at
                             // the transfer start to the end of that buffer.
                             Marshal.Copy(
-                                new IntPtr(inParams.DataBuffer.ToInt64() + (extraTransferLength * AcquisitionConfig.SampleSize)),
+                                new IntPtr(inParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)),
                                 ByteBuffer,
                                 0,
-                                Convert.ToInt32(startValue));
+                                Convert.ToInt32(savedLength));
 
                             // Check to see if the data is saved as voltages or as raw values
                             if (SAVE_FORMAT_VOLTS == ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
-                                        startValue,                       // Length of byte buffer
+                                        savedLength,                      // Length of byte buffer
                                         ChannelConfig.InputRange,
                                         AcquisitionConfig.SampleSize,     // Number of bytes per sample
                                         AcquisitionConfig.SampleOffset,   // Code value for MINIMUM signed value.
@@ -479,21 +479,21 @@ namespace DeepAcquisition
                         // If the data is 16-bit or less.
                         case 2:
                             // Create a 16-bit buffer
-                            short[] ShortBuffer = new short[startValue];
+                            short[] ShortBuffer = new short[savedLength];
 
                             // Copy the raw data from the acquisition buffer starting at
                             // the transfer start to the end of that buffer.
                             Marshal.Copy(
-                                new IntPtr(inParams.DataBuffer.ToInt64() + (extraTransferLength * AcquisitionConfig.SampleSize)),
+                                new IntPtr(inParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)),
                                 ShortBuffer,
                                 0,
-                                Convert.ToInt32(startValue));
+                                Convert.ToInt32(savedLength));
 
                             // Check to see if the data is saved as voltages or as raw values
                             if (SAVE_FORMAT_VOLTS == ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
-                                        startValue,                       // Length of byte buffer
+                                        savedLength,                      // Length of byte buffer
                                         ChannelConfig.InputRange,
                                         AcquisitionConfig.SampleSize,     // Number of bytes per sample
                                         AcquisitionConfig.SampleOffset,   // Code value for MINIMUM signed value.
@@ -520,21 +520,21 @@ namespace DeepAcquisition
                         // If the data is 32-bit or less.
                         case 4:
                             // Create a 32-bit buffer
-                            int[] IntBuffer = new int[startValue];
+                            int[] IntBuffer = new int[savedLength];
 
                             // Copy the raw data from the acquisition buffer starting at
                             // the transfer start to the end of that buffer.
                             Marshal.Copy(
-                                new IntPtr(inParams.DataBuffer.ToInt64() + (extraTransferLength * AcquisitionConfig.SampleSize)),
+                                new IntPtr(inParams.DataBuffer.ToInt64() + (startOffset * AcquisitionConfig.SampleSize)),
                                 IntBuffer,
                                 0,
-                                Convert.ToInt32(startValue));
+                                Convert.ToInt32(savedLength));
 
                             // Check to see if the data is saved as voltages or as raw values
                             if (SAVE_FORMAT_VOLTS == ApplicationData.SaveFormat)
                             {
                                 NorrevelMisc.CsAs_ConvertToVolts(
-                                        startValue,                       // Length of byte buffer
+                                        savedLength,                      // Length of byte buffer
                                         ChannelConfig.InputRange,
                                         AcquisitionConfig.SampleSize,     // Number of bytes per sample
                                         AcquisitionConfig.SampleOffset,   // Code value for MINIMUM signed value.
@@ -590,7 +590,7 @@ namespace DeepAcquisition
                     // The remaining length drops by the samples kept, while the address below
                     // always moves by a whole page. A short page therefore ends the loop only once
                     // transferLength reaches zero or below.
-                    transferLength -= startValue;
+                    transferLength -= savedLength;
                     // Pages are addressed on fixed pageSize steps from the start position,
                     // whatever the driver returned, so page N always begins at start + (N-1) *
                     // pageSize.
