@@ -94,7 +94,7 @@ namespace BraleTec
 				applicationData = new AldaRix.ApplicationData();
 				i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int) IniData.Application, ref applicationData);
 				if (0 > i32Result) {
-					if (-15 == i32Result) {
+					if (NorrevelMisc.CsInvalidFilename == i32Result) {
 						Console.Write("\nCannot find " + szIniFile + " - using default application parameters");
 					}
 					else {
@@ -105,18 +105,18 @@ namespace BraleTec
 					}
 				}
 				else {
-					// 16 is a positive status, not an error: the ini file was read but had no
-					// application section.
-					if (16 == i32Result) {
+					// CsUsingDefaultAppData is a positive status, not an error: the ini file was
+					// read but had no application section.
+					if (NorrevelMisc.CsUsingDefaultAppData == i32Result) {
 						Console.Write("\nNo ini entry for application data. Using defaults");
 					}
 				}
 
 				/* Configure the system using parameters in the ini file */
-				int iniResult = 0;
-				i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, systemInfo.ChannelCount, 1, szIniFile, ref iniResult);
+				int mode = 0;
+				i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, systemInfo.ChannelCount, 1, szIniFile, ref mode);
 				if (0 > i32Result) {
-					if (-15 == i32Result) {
+					if (NorrevelMisc.CsInvalidFilename == i32Result) {
 						Console.Write("\nCannot find " + szIniFile + " - using default parameters.\n");
 					}
 					else {
@@ -128,15 +128,15 @@ namespace BraleTec
 				}
 				// A non-negative result is a bit mask of the ini sections that were missing and
 				// filled with defaults.
-				if ((2 & i32Result) == 2) {
+				if ((NorrevelMisc.CsUsingDefaultAcqData & i32Result) == NorrevelMisc.CsUsingDefaultAcqData) {
 					Console.Write("\nNo ini entry for acquisition. Using defaults.");
 				}
 
-				if ((4 & i32Result) == 4) {
+				if ((NorrevelMisc.CsUsingDefaultChannelData & i32Result) == NorrevelMisc.CsUsingDefaultChannelData) {
 					Console.Write("\nNo ini entry for one or more channels. Using defaults for missing items.");
 				}
 
-				if ((8 & i32Result) == 8) {
+				if ((NorrevelMisc.CsUsingDefaultTriggerData & i32Result) == NorrevelMisc.CsUsingDefaultTriggerData) {
 					Console.Write("\nNo ini entry for one or more triggers. Using defaults for missing items.");
 				}
 
@@ -157,7 +157,7 @@ namespace BraleTec
 				*/
 				acquisitionConfig = new AldaRix.AcquisitionConfig();
 				acquisitionConfig.Size = Marshal.SizeOf(acquisitionConfig);
-				NorrevelApi.CSGet(hSystem, (int)GetSet.Acquisition, 2, ref acquisitionConfig);
+				NorrevelApi.CSGet(hSystem, (int)GetSet.Acquisition, (int)GetSetConf.AcquisitionConfiguration, ref acquisitionConfig);
 
 				// The earliest valid sample lies SegmentSize before the end of the post-trigger
 				// data. With TriggerDelay 0, Depth 8192 and SegmentSize 10000, minPosition is

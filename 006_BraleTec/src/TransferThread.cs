@@ -158,7 +158,7 @@ class TransferThread {
 				ChannelConfig tempChannelConfig = new ChannelConfig();
 				tempChannelConfig.Size = Marshal.SizeOf(tempChannelConfig);
 				tempChannelConfig.ChannelIndex = i;
-				NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, 2, ref tempChannelConfig);
+				NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, (int)GetSetConf.AcquisitionConfiguration, ref tempChannelConfig);
 
 				/*Check if StartOffset is less than 0 */
 				StartOffset = inParamsTransferData.StartAddress - outParamsTransferData.ActualStart;
@@ -187,8 +187,8 @@ class TransferThread {
 				fileHeader.Start = inParamsTransferData.StartAddress;
 				fileHeader.Length = SavedLength;
 				fileHeader.SampleRate = acqConfig.SampleRate;
-				// A TimeStamp of -1 is written because no timestamp is read from the driver here.
-				fileHeader.TimeStamp = -1;
+				// No time stamp is written, because none is read from the driver here.
+				fileHeader.TimeStamp = NorrevelMisc.NoTimeStampValue;
 				fileHeader.SampleSize = acqConfig.SampleSize;
 				fileHeader.SampleBits = acqConfig.SampleBits;
 				fileHeader.SampleOffset = acqConfig.SampleOffset;
@@ -203,7 +203,7 @@ class TransferThread {
 					case 1:
 						byte[] pDataBuffer1 = new byte[SavedLength];
 						Marshal.Copy(
-							new IntPtr(((IntPtr)inParamsTransferData.DataBuffer).ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer1, 0,
+							new IntPtr(inParamsTransferData.DataBuffer.ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer1, 0,
 							SavedLength);
 						/* Convert to Volts before saving */
 						if (saveFormat == (int)SaveType.Float) {
@@ -218,7 +218,7 @@ class TransferThread {
 					case 2:
 						short[] pDataBuffer2 = new short[SavedLength];
 						Marshal.Copy(
-							new IntPtr(((IntPtr)inParamsTransferData.DataBuffer).ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer2, 0,
+							new IntPtr(inParamsTransferData.DataBuffer.ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer2, 0,
 							SavedLength);
 						/* Convert to Volts before saving */
 						if (saveFormat == (int)SaveType.Float) {
@@ -232,7 +232,7 @@ class TransferThread {
 					case 4:
 						int[] pDataBuffer4 = new int[SavedLength];
 						Marshal.Copy(
-							new IntPtr(((IntPtr)inParamsTransferData.DataBuffer).ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer4, 0,
+							new IntPtr(inParamsTransferData.DataBuffer.ToInt64() + StartOffset * acqConfig.SampleSize), pDataBuffer4, 0,
 							SavedLength);
 						/* Convert to Volts before saving */
 						if (saveFormat == (int)SaveType.Float) {
@@ -251,9 +251,9 @@ class TransferThread {
 				}
 				if (0 > i32Result) {
 					failed = true;
-					// -32767 marks a file-layer failure, whose text comes from
+					// CsMiscError marks a file-layer failure, whose text comes from
 					// CsAs_GetLastFileError rather than the driver's error messages.
-					if (-32767 == i32Result) {
+					if (NorrevelMisc.CsMiscError == i32Result) {
 						Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
 					}
 					else {
