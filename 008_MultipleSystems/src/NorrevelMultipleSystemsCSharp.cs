@@ -44,12 +44,12 @@ namespace MultipleSystems
                 ApplicationData = new AldaRix.ApplicationData();
                 // Each thread loads its own numbered settings file so two systems never share one
                 // configuration.
-                i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, 4, ref ApplicationData);
+                i32Result = NorrevelMisc.CsAs_LoadConfiguration(hSystem, szIniFile, (int)IniData.Application, ref ApplicationData);
                 if (NorrevelMisc.NorrevelFailed(i32Result))
                 {
                     // A missing settings file is not fatal; defaults are used and setup carries
                     // on.
-                    if(-15 == i32Result)
+                    if(NorrevelMisc.CsInvalidFilename == i32Result)
                         Console.Write("\n[{0}] Cannot find "+ szIniFile +" - using default application parameters", SystemInfo.BoardName);
                     else
                     {
@@ -63,16 +63,16 @@ namespace MultipleSystems
 
                 // The load can succeed and still report that the settings file had no application
                 // section.
-                if (16 == i32Result)
+                if (NorrevelMisc.CsUsingDefaultAppData == i32Result)
                 {
                     Console.Write("\n[{0}] No ini entry for application data. Using defaults", SystemInfo.BoardName);
                 }
 
-                int iSaveFormat = 0;
-                i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, 1, szIniFile, ref iSaveFormat);
+                int iMode = 0;
+                i32Result = NorrevelMisc.CsAs_ConfigureSystem(hSystem, SystemInfo.ChannelCount, 1, szIniFile, ref iMode);
                 if (NorrevelMisc.NorrevelFailed(i32Result))
                 {
-                    if (-15 == i32Result)
+                    if (NorrevelMisc.CsInvalidFilename == i32Result)
                         Console.Write("\nCannot find " + szIniFile + " - using default parameters.\n");
                     else
                     {
@@ -84,16 +84,16 @@ namespace MultipleSystems
 
                 // These bits on a successful configure report which sections were absent from the
                 // settings file.
-                if ((i32Result & 2) == 2)
+                if ((i32Result & NorrevelMisc.CsUsingDefaultAcqData) == NorrevelMisc.CsUsingDefaultAcqData)
                     Console.Write("\nNo ini entry for acquisition. Using defaults.");
-                if ((i32Result & 4) == 4)
+                if ((i32Result & NorrevelMisc.CsUsingDefaultChannelData) == NorrevelMisc.CsUsingDefaultChannelData)
                     Console.Write("\nNo ini entry for one or more channels. Using defaults for missing items.");
-                if ((i32Result & 8) == 8)
+                if ((i32Result & NorrevelMisc.CsUsingDefaultTriggerData) == NorrevelMisc.CsUsingDefaultTriggerData)
                     Console.Write("\nNo ini entry for one or more triggers. Using defaults for missing items.");
 
                 // Parameters only reach the hardware once committed, so this must come before
                 // reading back the acquisition settings and starting.
-                i32Result = NorrevelApi.CSDo(hSystem, 1); // commit parameters
+                i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Commit); // commit parameters
                 if (NorrevelMisc.NorrevelFailed(i32Result))
                 {
                     Console.Write("\n" + NorrevelMisc.GetErrorMessage(i32Result));
@@ -105,9 +105,9 @@ namespace MultipleSystems
                 AcquisitionConfig.Size = System.Runtime.InteropServices.Marshal.SizeOf(AcquisitionConfig);
                 // Reads back the settings actually in force, which the transfer bounds are
                 // computed from.
-                NorrevelApi.CSGet(hSystem, 6, 2, ref AcquisitionConfig);
+                NorrevelApi.CSGet(hSystem, (int)GetSet.Acquisition, (int)GetSetConf.AcquisitionConfiguration, ref AcquisitionConfig);
 
-                i32Result = NorrevelApi.CSDo(hSystem, 2); // start acquisition
+                i32Result = NorrevelApi.CSDo(hSystem, (short)AldaRix.Action.Start); // start acquisition
                 if (NorrevelMisc.NorrevelFailed(i32Result))
                 {
                     System.Text.StringBuilder szError = new System.Text.StringBuilder(255);
@@ -117,12 +117,12 @@ namespace MultipleSystems
                     return;
                 }
 
-                // Busy-polls until the status reads 0; this never times out, so a missing trigger
-                // keeps the thread here.
+                // Busy-polls until the status reads Ready; this never times out, so a missing
+                // trigger keeps the thread here.
                 do
                 {
                     i32Result = NorrevelApi.CSGetStatus(hSystem);
-                } while (0 != i32Result);
+                } while ((int)Status.Ready != i32Result);
 
                 i32Result = TransferData();
 
@@ -133,7 +133,7 @@ namespace MultipleSystems
 
                 if (0 < i32Result)
                 {
-                    if (3 == ApplicationData.SaveFormat) // NorrevelScope SIG files
+                    if ((int)SaveType.Sig == ApplicationData.SaveFormat) // NorrevelScope SIG files
                     {
                         Console.Write("\n[{0}] Acquisition completed.", SystemInfo.BoardName);
                         Console.Write("\n[{0}] All the channels are saved as NorrevelScope SIG files in the current working directory.", SystemInfo.BoardName);
@@ -163,16 +163,16 @@ namespace MultipleSystems
             int i32HeaderSize = 64; // 64 bytes required for header file
             long TransferableLength;
             int i32BufferSize = 0;
-            long canTransfer = 0;
+            long i64MinStartAddress = 0;
 
             // Earliest start address that can be transferred: trigger delay plus depth minus
             // segment size, e.g. delay 0, depth 8192, segment 16384 gives -8192 (pre-trigger
             // samples).
-            canTransfer = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AcquisitionConfig.SegmentSize;
-            if (ApplicationData.TransferStartPosition < canTransfer) //Start position is before trigger delay
+            i64MinStartAddress = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AcquisitionConfig.SegmentSize;
+            if (ApplicationData.TransferStartPosition < i64MinStartAddress) //Start position is before trigger delay
             {
-                Console.Write("\nInvalid Start Address was changed from {0} to {1}\n", ApplicationData.TransferStartPosition, canTransfer);
-                ApplicationData.TransferStartPosition = canTransfer;
+                Console.Write("\nInvalid Start Address was changed from {0} to {1}\n", ApplicationData.TransferStartPosition, i64MinStartAddress);
+                ApplicationData.TransferStartPosition = i64MinStartAddress;
             }
 
             // Samples available from the start position to the end of the post-trigger data; with
@@ -186,9 +186,9 @@ namespace MultipleSystems
 
             // Buffer length in samples includes room for the 64-byte header and is capped at
             // Int32.MaxValue so the int size cannot overflow.
-            if (ApplicationData.TransferLength + i32HeaderSize > (long) Int32.MaxValue)
+            if (ApplicationData.TransferLength + i32HeaderSize > Int32.MaxValue)
             {
-                i32BufferSize = (int)(Int32.MaxValue);
+                i32BufferSize = Int32.MaxValue;
             }
             else
             {
@@ -199,7 +199,7 @@ namespace MultipleSystems
             AldaRix.InParamsTransferData inparam = new AldaRix.InParamsTransferData();
             AldaRix.OutParamsTransferData outparam = new AldaRix.OutParamsTransferData();
 
-            inparam.Mode = Convert.ToInt32((int)AldaRix.Txfer.Default);
+            inparam.Mode = Convert.ToInt32(AldaRix.Txfer.Default);
             inparam.Segment = 1;
             inparam.StartAddress = ApplicationData.TransferStartPosition;
             inparam.Length = i32BufferSize;
@@ -249,7 +249,7 @@ namespace MultipleSystems
 
                 // Offset in samples of the requested start from where the driver actually began
                 // copying; the copy at that offset skips the leading samples.
-                i64ActualLength = (long)(inparam.StartAddress - outparam.ActualStart);
+                i64ActualLength = inparam.StartAddress - outparam.ActualStart;
 
                 // A negative offset means the driver started later than requested, so the saved
                 // start moves to the actual start and no samples are skipped.
@@ -278,7 +278,7 @@ namespace MultipleSystems
 
                 header.Start = inparam.StartAddress;
                 header.Length = i64ActualLength;
-                header.TimeStamp = -1;
+                header.TimeStamp = NorrevelMisc.NoTimeStampValue;
                 header.SampleRate = AcquisitionConfig.SampleRate;
                 header.SampleSize = AcquisitionConfig.SampleSize;
                 header.SampleBits = AcquisitionConfig.SampleBits;
@@ -286,9 +286,9 @@ namespace MultipleSystems
                 header.SampleRes = AcquisitionConfig.SampleRes;
                 header.InputRange = ChannelConfig.InputRange;
                 header.DCOffset = ChannelConfig.DCOffset;
-                // SIG files (format 3) always record a single segment.
-                header.SegmentCount = (3 == ApplicationData.SaveFormat) ? 1 : ApplicationData.TransferSegmentCount;
-                header.SegmentNumber = (3 == ApplicationData.SaveFormat) ? 1 : inparam.Segment;
+                // SIG files always record a single segment.
+                header.SegmentCount = ((int)SaveType.Sig == ApplicationData.SaveFormat) ? 1 : ApplicationData.TransferSegmentCount;
+                header.SegmentNumber = ((int)SaveType.Sig == ApplicationData.SaveFormat) ? 1 : inparam.Segment;
                 header.AverageCount = 0;
 
                 // The element type of the copy array must match the bytes per sample, or the
@@ -297,14 +297,14 @@ namespace MultipleSystems
                 {
                     case 1:
                         byte[] i8DataArray = new byte[i64ActualLength];
-                        System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)inparam.DataBuffer + (long)(inparam.StartAddress - outparam.ActualStart) * AcquisitionConfig.SampleSize), i8DataArray, 0, (int)i64ActualLength);
+                        System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)inparam.DataBuffer + (inparam.StartAddress - outparam.ActualStart) * AcquisitionConfig.SampleSize), i8DataArray, 0, (int)i64ActualLength);
 
-                        // Format 2 converts raw samples to volts and saves the float array; any
-                        // other format saves the raw samples unchanged.
-                        if (2 == ApplicationData.SaveFormat)
+                        // The volts format converts raw samples to volts and saves the float array;
+                        // any other format saves the raw samples unchanged.
+                        if ((int)SaveType.Float == ApplicationData.SaveFormat)
                         {
                             NorrevelMisc.CsAs_ConvertToVolts(i64ActualLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, i8DataArray, volts);
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, 2, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, (int)SaveType.Float, ref header);
                         }
                         else
                         {
@@ -314,11 +314,11 @@ namespace MultipleSystems
 
                     case 2:
                         short[] i16DataArray = new short[i64ActualLength];
-                        System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)inparam.DataBuffer + (long)(inparam.StartAddress - outparam.ActualStart) * AcquisitionConfig.SampleSize), i16DataArray, 0, (int)i64ActualLength);
-                        if (2 == ApplicationData.SaveFormat)
+                        System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)inparam.DataBuffer + (inparam.StartAddress - outparam.ActualStart) * AcquisitionConfig.SampleSize), i16DataArray, 0, (int)i64ActualLength);
+                        if ((int)SaveType.Float == ApplicationData.SaveFormat)
                         {
                             NorrevelMisc.CsAs_ConvertToVolts(i64ActualLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, i16DataArray, volts);
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, 2, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, (int)SaveType.Float, ref header);
                         }
                         else
                         {
@@ -328,11 +328,11 @@ namespace MultipleSystems
 
                     case 4:
                         int[] i32DataArray = new int[i64ActualLength];
-                        System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)inparam.DataBuffer + (long)(inparam.StartAddress - outparam.ActualStart) * AcquisitionConfig.SampleSize), i32DataArray, 0, (int)i64ActualLength);
-                        if (2 == ApplicationData.SaveFormat)
+                        System.Runtime.InteropServices.Marshal.Copy(new IntPtr((long)inparam.DataBuffer + (inparam.StartAddress - outparam.ActualStart) * AcquisitionConfig.SampleSize), i32DataArray, 0, (int)i64ActualLength);
+                        if ((int)SaveType.Float == ApplicationData.SaveFormat)
                         {
                             NorrevelMisc.CsAs_ConvertToVolts(i64ActualLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, i32DataArray, volts);
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, 2, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, (int)SaveType.Float, ref header);
                         }
                         else
                         {
@@ -353,7 +353,7 @@ namespace MultipleSystems
                     i32TransferResult = 0;
                     // This code is a file error whose detail comes from the last file error text
                     // instead of the general message.
-                    if (-32767 == i32Result)
+                    if (NorrevelMisc.CsMiscError == i32Result)
                     {
                         Console.Write("\nFile Error: " + NorrevelMisc.CsAs_GetLastFileError());
                     }
@@ -406,7 +406,7 @@ namespace MultipleSystems
             }
 
             // If more than MAX_SYSTEM CompuScope systems are installed, only the first MAX_SYSTEM will be used
-            if (i32Systems > (int)MAX_SYSTEM) i32Systems = MAX_SYSTEM;
+            if (i32Systems > MAX_SYSTEM) i32Systems = MAX_SYSTEM;
 
             for (i = 0; i < i32Systems; i++)
             {
