@@ -56,7 +56,6 @@ namespace AldaRix
         public static Int32 CSGet(IntPtr csSystem, Int32 index, Int32 config, ref ArrayBoardInfo boardInfo)
         {
             IntPtr pBrdInfo = new IntPtr(0);
-            int BoardCount = boardInfo.BoardCount;
             // Record stride; each copy step advances by this many bytes.
             int size = Marshal.SizeOf(boardInfo.aBoardInfo[0]);
             // Bytes allocated are the size of the count field plus BoardCount times the record

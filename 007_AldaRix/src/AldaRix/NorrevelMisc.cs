@@ -69,7 +69,7 @@ namespace AldaRix
 
         #region C# uses static methods instead of DLLImports, which need to be reimplemented here
 
-        #region DRVAPPS.DLL Wrappers
+        #region CsAppSupport.dll Wrappers
 
         // Load Configuration
         public static int CsAs_LoadConfiguration(IntPtr system, string iniFile, int type, ref ApplicationData applicationData)
@@ -109,11 +109,11 @@ namespace AldaRix
         {
             // The native side writes an unsigned mode; this temporary holds it so the caller's int
             // is set only after the conversion.
-            uint i32Mode = 0;
-            int result = NativeMethods.CsAs_ConfigureSystem(system, i32ChannelCount, i32TriggerCount, szIniFile, ref i32Mode);
+            uint u32Mode = 0;
+            int result = NativeMethods.CsAs_ConfigureSystem(system, i32ChannelCount, i32TriggerCount, szIniFile, ref u32Mode);
             // A mode with the top bit set, such as Modes.User2 at 0x80000000, is above
             // int.MaxValue, so this conversion throws instead of returning the bit pattern.
-            p32Mode = Convert.ToInt32(i32Mode);
+            p32Mode = Convert.ToInt32(u32Mode);
             return result;
         }
 
@@ -135,9 +135,7 @@ namespace AldaRix
             uint i32SampleSizeUnsigned = Convert.ToUInt32(i32SampleSize);
             // pBuffer holds raw samples and pVBuffer receives volts; the depth is passed alongside
             // the arrays, so each array must hold at least that many elements.
-            int result = NativeMethods.CsAs_ConvertToVolts(i64Depth, i32InputRangeUnsigned, i32SampleSizeUnsigned, i32SampleOffset, i32SampleResolution, i32DcOffset, pBuffer, pVBuffer);
-
-            return result;
+            return NativeMethods.CsAs_ConvertToVolts(i64Depth, i32InputRangeUnsigned, i32SampleSizeUnsigned, i32SampleOffset, i32SampleResolution, i32DcOffset, pBuffer, pVBuffer);
         }
         // 16-bit data overload
         public static int CsAs_ConvertToVolts(Int64 i64Depth, int i32InputRange, int i32SampleSize, int i32SampleOffset, int i32SampleResolution, int i32DcOffset, short[] pBuffer, float[] pVBuffer)
@@ -146,9 +144,7 @@ namespace AldaRix
             // differs.
             uint i32InputRangeUnsigned = Convert.ToUInt32(i32InputRange);
             uint i32SampleSizeUnsigned = Convert.ToUInt32(i32SampleSize);
-            int result = NativeMethods.CsAs_ConvertToVolts(i64Depth, i32InputRangeUnsigned, i32SampleSizeUnsigned, i32SampleOffset, i32SampleResolution, i32DcOffset, pBuffer, pVBuffer);
-
-            return result;
+            return NativeMethods.CsAs_ConvertToVolts(i64Depth, i32InputRangeUnsigned, i32SampleSizeUnsigned, i32SampleOffset, i32SampleResolution, i32DcOffset, pBuffer, pVBuffer);
         }
         // 32-bit data overload
         public static int CsAs_ConvertToVolts(Int64 i64Depth, int i32InputRange, int i32SampleSize, int i32SampleOffset, int i32SampleResolution, int i32DcOffset, int[] pBuffer, float[] pVBuffer)
@@ -156,9 +152,7 @@ namespace AldaRix
             // Same conversion as the byte overload, for 32-bit raw samples.
             uint i32InputRangeUnsigned = Convert.ToUInt32(i32InputRange);
             uint i32SampleSizeUnsigned = Convert.ToUInt32(i32SampleSize);
-            int result = NativeMethods.CsAs_ConvertToVolts(i64Depth, i32InputRangeUnsigned, i32SampleSizeUnsigned, i32SampleOffset, i32SampleResolution, i32DcOffset, pBuffer, pVBuffer);
-
-            return result;
+            return NativeMethods.CsAs_ConvertToVolts(i64Depth, i32InputRangeUnsigned, i32SampleSizeUnsigned, i32SampleOffset, i32SampleResolution, i32DcOffset, pBuffer, pVBuffer);
         }
 
         // Save File
@@ -178,7 +172,7 @@ namespace AldaRix
         {
             return NativeMethods.CsAs_SaveFile(szFileName, pBuffer, i32Type, ref pHeader);
         }
-        // Raw & churned float data overload
+        // Float data overload
         public static int CsAs_SaveFile(string szFileName, float[] pBuffer, int i32Type, ref FileHeaderStruct pHeader)
         {
             return NativeMethods.CsAs_SaveFile(szFileName, pBuffer, i32Type, ref pHeader);
