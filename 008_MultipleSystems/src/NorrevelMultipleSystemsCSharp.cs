@@ -245,7 +245,7 @@ namespace MultipleSystems
                 // volt conversion.
                 ChannelConfig.Size = System.Runtime.InteropServices.Marshal.SizeOf(ChannelConfig);
                 ChannelConfig.ChannelIndex = i;
-                i32Result = NorrevelApi.CSGet(hSystem, 4, 2, ref ChannelConfig);
+                i32Result = NorrevelApi.CSGet(hSystem, (int)GetSet.Channel, (int)GetSetConf.AcquisitionConfiguration, ref ChannelConfig);
 
                 // Offset in samples of the requested start from where the driver actually began
                 // copying; the copy at that offset skips the leading samples.
