@@ -205,15 +205,15 @@ namespace Acquire
 			int	noError = 1;
 			int	mod4 = 64;
 			int	length;
-			long	validEndAdress;
+			long	validStartAddress;
 			long	validTransferLength;
 			
             //To make sure the TransferStart and Length fall inside Depth + TriggerDelay - SegmentSize	
-			validEndAdress = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AcquisitionConfig.SegmentSize;
-			if (ApplicationData.TransferStartPosition < validEndAdress)
+			validStartAddress = AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AcquisitionConfig.SegmentSize;
+			if (ApplicationData.TransferStartPosition < validStartAddress)
 			{
-				System.Console.Write("\nInvalid Start Address was changed from {0} to {1}\n", ApplicationData.TransferStartPosition, validEndAdress);
-				ApplicationData.TransferStartPosition = validEndAdress;
+				System.Console.Write("\nInvalid Start Address was changed from {0} to {1}\n", ApplicationData.TransferStartPosition, validStartAddress);
+				ApplicationData.TransferStartPosition = validStartAddress;
 			}
 			
 			// Make sure length fall inside Depth + TriggerDelay, counted from the start address

@@ -211,9 +211,9 @@ namespace NorrevelAcquireVB
                 // The transfer length is capped at the samples between the start position and the
                 // end of the captured window (trigger delay plus depth); e.g. delay 0, depth 8192,
                 // segment size 8192 gives a start of 0 and a cap of 8192; past the end, a cap of 0.
-                long lAcqEndPos = Math.Max(0, AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AppData.TransferStartPosition);
-                if (AppData.TransferLength > lAcqEndPos)
-                    AppData.TransferLength = lAcqEndPos;
+                long lMaxTransferLength = Math.Max(0, AcquisitionConfig.TriggerDelay + AcquisitionConfig.Depth - AppData.TransferStartPosition);
+                if (AppData.TransferLength > lMaxTransferLength)
+                    AppData.TransferLength = lMaxTransferLength;
 
                 // HeaderSize must be added because of the HeaderSize included in data structure.
                 int nPointsToRead;

@@ -204,7 +204,7 @@ namespace MultipleSystems
             inparam.StartAddress = ApplicationData.TransferStartPosition;
             inparam.Length = i32BufferSize;
 
-            string szChannel;
+            string szFileName;
             try
             {
                 // Byte size is samples times bytes per sample; the same buffer is reused for every
@@ -230,7 +230,7 @@ namespace MultipleSystems
                 // The channel index must fit a signed byte before it is widened to a 16-bit value.
                 inparam.Channel = Convert.ToInt16(Convert.ToSByte(i));
 
-                szChannel = String.Format("{0}_CH{1}.dat", ApplicationData.SaveFileName, i);
+                szFileName = String.Format("{0}_CH{1}.dat", ApplicationData.SaveFileName, i);
 
                 i32Result = NorrevelApi.CSTransfer(hSystem, ref inparam, out outparam);
                 if (NorrevelMisc.NorrevelFailed(i32Result))
@@ -304,11 +304,11 @@ namespace MultipleSystems
                         if ((int)SaveType.Float == ApplicationData.SaveFormat)
                         {
                             NorrevelMisc.CsAs_ConvertToVolts(i64ActualLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, i8DataArray, volts);
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, (int)SaveType.Float, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, volts, (int)SaveType.Float, ref header);
                         }
                         else
                         {
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, i8DataArray, ApplicationData.SaveFormat, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, i8DataArray, ApplicationData.SaveFormat, ref header);
                         }
                         break;
 
@@ -318,11 +318,11 @@ namespace MultipleSystems
                         if ((int)SaveType.Float == ApplicationData.SaveFormat)
                         {
                             NorrevelMisc.CsAs_ConvertToVolts(i64ActualLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, i16DataArray, volts);
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, (int)SaveType.Float, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, volts, (int)SaveType.Float, ref header);
                         }
                         else
                         {
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, i16DataArray, ApplicationData.SaveFormat, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, i16DataArray, ApplicationData.SaveFormat, ref header);
                         }
                         break;
 
@@ -332,11 +332,11 @@ namespace MultipleSystems
                         if ((int)SaveType.Float == ApplicationData.SaveFormat)
                         {
                             NorrevelMisc.CsAs_ConvertToVolts(i64ActualLength, ChannelConfig.InputRange, AcquisitionConfig.SampleSize, AcquisitionConfig.SampleOffset, AcquisitionConfig.SampleRes, ChannelConfig.DCOffset, i32DataArray, volts);
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, volts, (int)SaveType.Float, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, volts, (int)SaveType.Float, ref header);
                         }
                         else
                         {
-                            i32Result = NorrevelMisc.CsAs_SaveFile(szChannel, i32DataArray, ApplicationData.SaveFormat, ref header);
+                            i32Result = NorrevelMisc.CsAs_SaveFile(szFileName, i32DataArray, ApplicationData.SaveFormat, ref header);
                         }
                         break;
 
