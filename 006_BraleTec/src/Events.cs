@@ -178,11 +178,10 @@ namespace BraleTec
 				}
 
 				int transferLength = 0;
-				const int SAMPLE_TO_BE_SAVED = 64;
 
 				// Values that do not fit an int are clamped, because the transfer thread and its
 				// buffer size use int lengths.
-				if (applicationData.TransferLength + SAMPLE_TO_BE_SAVED > int.MaxValue) {
+				if (applicationData.TransferLength + TransferThread.ExtraSamples > int.MaxValue) {
 					transferLength = int.MaxValue;
 				}
 				else {

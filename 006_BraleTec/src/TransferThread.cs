@@ -28,7 +28,7 @@ class TransferThread {
 	/// Samples asked for past the length, so a transfer that starts earlier than asked still holds
 	/// the whole length after its leading samples are skipped.
 	/// </summary>
-	const int ExtraSamples = 64;
+	internal const int ExtraSamples = 64;
 
 	private static int i32Result;
 	private static ManualResetEvent eventAbort;
